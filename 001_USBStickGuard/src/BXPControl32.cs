@@ -1,0 +1,385 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+
+/// <summary>
+/// Deletes a detected file through a chain of fallbacks and reports 1 when the path no longer
+/// exists, 0 when it still does, and 2 when only a delete at next reboot could be queued.
+/// </summary>
+public class DoDelete
+{
+    private const int MOVEFILE_DELAY_UNTIL_REBOOT = 4;
+
+    [DllImport("AmUstkUn.dll", EntryPoint = "_tunlock", ExactSpelling = true, CharSet = CharSet.Ansi, SetLastError = false,
+        CallingConvention = CallingConvention.Cdecl)]
+    static extern int Unlock([MarshalAs(UnmanagedType.LPStr)] string path);
+
+    [DllImport("kernel32.dll")]
+    internal static extern bool MoveFileEx(string lpExistingFileName, string lpNewFileName, int dwFlags);
+
+    private bool UnlockEx(string path)
+    {
+        UnlockLockInfo.Unlocker Unlocker = new UnlockLockInfo.Unlocker();
+        return Unlocker.UnLockingFile(path) || Unlock(path) == 1;
+    }
+
+
+    /// <summary>
+    /// The path is lower-cased once here so every comparison against lower-cased process image
+    /// paths below matches regardless of how the caller cased it.
+    /// </summary>
+    public int DoDeleteFile(string INIPath)
+    {
+
+        INIPath = INIPath.ToLower();
+
+
+
+        // Every call is logged as a detection before any delete attempt, so the log records the
+        // path even when all fallbacks fail.
+        amLog Log = new amLog(GlobalClass.ApplLogLoc + "VIRLOG.log");
+        Log.WriteLog(INIPath, "Virus Detected");
+
+        try
+        {
+            if (System.IO.File.Exists(INIPath))
+            {
+                // Read-only, hidden or system attributes make File.Delete throw, so they are
+                // cleared to Normal first.
+                System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                System.IO.File.Delete(INIPath);
+            }
+            if (!System.IO.File.Exists(INIPath))
+            {
+                if (System.IO.File.Exists(INIPath)) return 0;
+                return 1;
+            }
+        }
+        catch (Exception excep)
+        {
+
+        }
+
+        try
+        {
+            string ModuleMain = "";
+            // Any process whose main image is the file, the file without ".vir", or the file with
+            // ".vir" appended keeps that image open, so it is killed before the delete is retried.
+            System.Diagnostics.Process[] prswithmodule = System.Diagnostics.Process.GetProcesses();
+            foreach (System.Diagnostics.Process modpath in prswithmodule)
+            {
+                try
+                {
+                    // Reading Modules throws for processes this one cannot open, such as system or
+                    // other-user processes; the inner catch skips those and moves on.
+                    ModuleMain = modpath.Modules[0].FileName;
+                    // Image paths can carry the NT "\??\" prefix, which is stripped so the path
+                    // compares equal to a Win32 path.
+                    ModuleMain = ModuleMain.Replace(@"\??\", "");
+                    ModuleMain = ModuleMain.ToLower();
+                    if (ModuleMain.Equals(INIPath.Replace(".vir", "")))
+                    {
+                        modpath.Kill();
+                        if (System.IO.File.Exists(INIPath))
+                        {
+                            System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                        }
+                    }
+
+                    if (ModuleMain.Equals(INIPath))
+                    {
+                        modpath.Kill();
+                        if (System.IO.File.Exists(INIPath))
+                        {
+                            System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                        }
+                    }
+
+                    if (ModuleMain.Equals(INIPath + ".vir"))
+                    {
+                        modpath.Kill();
+                        if (System.IO.File.Exists(INIPath + ".vir"))
+                        {
+                            System.IO.File.SetAttributes(INIPath + ".vir", System.IO.FileAttributes.Normal);
+                        }
+                    }
+                }
+                catch
+                {
+                }
+            }
+
+            // Both the ".vir" and the plain variant are removed, so a renamed copy of the same
+            // file is not left behind.
+            if (System.IO.File.Exists(INIPath + ".vir"))
+            {
+                System.IO.File.Delete(INIPath + ".vir");
+            }
+            if (System.IO.File.Exists(INIPath))
+            {
+                System.IO.File.Delete(INIPath);
+            }
+                  if (System.IO.File.Exists(INIPath.Replace(".vir", "")))
+            {
+                System.IO.File.SetAttributes(INIPath.Replace(".vir", ""), System.IO.FileAttributes.Normal);
+
+                System.IO.File.SetAttributes(INIPath.Replace(".vir", ""), System.IO.FileAttributes.Normal);
+            }
+            if (System.IO.File.Exists(INIPath.Replace(".vir", "")))
+            {
+                System.IO.File.Delete(INIPath.Replace(".vir", ""));
+            }
+        }
+        catch
+        {
+            if (!System.IO.File.Exists(INIPath))
+            {
+                if (System.IO.File.Exists(INIPath)) return 0;
+                return 1;
+            }
+        }
+        try
+        {
+
+            if (System.IO.File.Exists(INIPath))
+            {
+                System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+            }
+            if (System.IO.File.Exists(INIPath))
+            {
+                System.IO.File.Delete(INIPath);
+            }
+            if (!System.IO.File.Exists(INIPath))
+            {
+                if (System.IO.File.Exists(INIPath)) return 0;
+                return 1;
+            }
+        }
+        catch (UnauthorizedAccessException)
+        {
+            // Access denied falls back to the helper service, which is created on first use and
+            // shared through GlobalClass.
+            if (GlobalClass.UstickService == null)
+            {
+                GlobalClass.UstickService = new USB_Stick_Guard.ConnectService();
+            }
+            if (GlobalClass.UstickService != null)
+            {
+                if (System.IO.File.Exists(INIPath)) GlobalClass.UstickService.Delete(INIPath);
+                // The service deletes asynchronously over the pipe, so the thread waits 100 ms
+                // before checking whether the file is gone.
+                System.Threading.Thread.CurrentThread.Join(100);
+                if (!System.IO.File.Exists(INIPath))
+                {
+                    if (System.IO.File.Exists(INIPath)) return 0;
+                    return 1;
+                }
+            }
+
+        }
+        catch (Exception) { }
+
+        try
+        {
+            if (!System.IO.File.Exists(INIPath))
+            {
+                if (System.IO.File.Exists(INIPath)) return 0;
+                return 1;
+            }
+        }
+        catch (Exception ex)
+        {
+            // The exact type is compared, so subclasses of UnauthorizedAccessException do not take
+            // the service path.
+            if (typeof(UnauthorizedAccessException).Equals(ex.GetType()))
+            {
+                if (GlobalClass.UstickService == null)
+                {
+                    GlobalClass.UstickService = new USB_Stick_Guard.ConnectService();
+                }
+                if (GlobalClass.UstickService != null)
+                {
+                    GlobalClass.UstickService.Delete(INIPath);
+                    System.Threading.Thread.CurrentThread.Join(100);
+                    if (!System.IO.File.Exists(INIPath))
+                    {
+                        if (System.IO.File.Exists(INIPath)) return 0;
+                        return 1;
+                    }
+                }
+            }
+            Log.WriteLog(@"TRYING UNLOCK", ex.Message);
+
+            // Handle-based unlock is tried first, then the native library; either one succeeding
+            // is enough to go on.
+            if (UnlockEx(INIPath))
+            {
+                if (islocked(INIPath))
+                {
+                    try
+                    {
+                        try
+                        {
+                            if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
+                            if (!System.IO.File.Exists(INIPath))
+                            {
+                                if (System.IO.File.Exists(INIPath)) return 0;
+                                return 1;
+                            }
+                        }
+                        catch (UnauthorizedAccessException)
+                        {
+                            if (GlobalClass.UstickService == null)
+                            {
+                                GlobalClass.UstickService = new USB_Stick_Guard.ConnectService();
+                            }
+                            if (GlobalClass.UstickService != null)
+                            {
+                                GlobalClass.UstickService.Delete(INIPath);
+                                System.Threading.Thread.CurrentThread.Join(100);
+                                if (!System.IO.File.Exists(INIPath))
+                                {
+                                    if (System.IO.File.Exists(INIPath)) return 0;
+                                    return 1;
+                                }
+                            }
+
+                        }
+                        catch (Exception) { }
+
+                        UnlockEx(INIPath);
+                        if (System.IO.File.Exists(INIPath))
+                        {
+                            // A file that cannot be deleted can often still be renamed; moving it
+                            // to ".BXTEMP" frees the original name even if the delete of the
+                            // renamed copy then fails.
+                            System.IO.File.Move(INIPath, INIPath + ".BXTEMP");
+                        }
+                        System.IO.File.Delete(INIPath + ".BXTEMP");
+                        Log.WriteLog(@"Deleted", INIPath);
+                        if (!System.IO.File.Exists(INIPath))
+                        {
+                            if (System.IO.File.Exists(INIPath)) return 0;
+                            return 1;
+                        }
+                    }
+                    catch (Exception exBoot)
+                    {
+                        Log.WriteLog(@"TRYING BOOT DELTE", exBoot.Message);
+                    }
+                }
+            }
+            try
+            {
+                if (!System.IO.File.Exists(INIPath))
+                {
+                    if (System.IO.File.Exists(INIPath)) return 0;
+                    return 1;
+                }
+            }
+            catch (Exception ex1)
+            {
+                // With a null target and the delay flag, MoveFileEx registers the file for
+                // deletion at the next boot; this needs rights to write the pending-rename list.
+                if (!MoveFileEx(INIPath, null, MOVEFILE_DELAY_UNTIL_REBOOT))
+                {
+                    Log.WriteLog("Cant SET  BOOT DELTE", INIPath);
+                }
+                Log.CloseamLog();
+                try
+                {
+                    System.IO.File.GetAttributes(INIPath);
+                    if (System.IO.File.Exists(INIPath))
+                    {
+                        System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                    }
+                }
+                catch (UnauthorizedAccessException)
+                {
+
+                    if (GlobalClass.UstickService == null)
+                    {
+                        GlobalClass.UstickService = new USB_Stick_Guard.ConnectService();
+                    }
+                    if (GlobalClass.UstickService != null)
+                    {
+                        GlobalClass.UstickService.Delete(INIPath);
+                        System.Threading.Thread.CurrentThread.Join(100);
+                        if (!System.IO.File.Exists(INIPath))
+                        {
+                            if (System.IO.File.Exists(INIPath)) return 0;
+                            return 1;
+                        }
+                    }
+
+                }
+                catch
+                {
+                    if (!System.IO.File.Exists(INIPath))
+                    {
+                        if (System.IO.File.Exists(INIPath)) return 0;
+                        return 1;
+                    }
+                }
+                // Only a boot-time delete was scheduled, so the file is still present for now.
+                return 2;
+            }
+        }
+        if (!System.IO.File.Exists(INIPath))
+        {
+            return 1;
+        }
+        return 0;
+    }
+
+    /// <summary>
+    /// The file counts as locked when it cannot be opened for read and write with no sharing; any
+    /// failure, including a missing file, returns true.
+    /// </summary>
+    bool islocked(string GetLockFilename)
+    {
+        try
+        {
+            System.IO.FileStream stream = System.IO.File.Open(GetLockFilename, System.IO.FileMode.Open,
+                System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
+
+            stream.Close();
+            return false;
+        }
+        catch (Exception)
+        {
+            return true;
+        }
+    }
+}
+
+/// <summary>
+/// Thin wrapper over the Win32 profile API for reading and writing key/value settings files.
+/// </summary>
+public class IniFile
+{
+    public string path;
+
+    [DllImport("kernel32")]
+    private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+    [DllImport("kernel32")]
+    private static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
+
+    public IniFile(string INIPath)
+    {
+        path = INIPath;
+    }
+    public void IniWriteValue(string Section, string Key, string Value)
+    {
+        WritePrivateProfileString(Section, Key, Value, path);
+    }
+    public string IniReadValue(string Section, string Key)
+    {
+        // Values longer than 254 characters are cut off, since the buffer holds 255 including the
+        // terminator; a missing key returns an empty string.
+        StringBuilder temp = new StringBuilder(255);
+        int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+        return temp.ToString();
+
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+
+public class amLog
+{
+    FileStream fs;
+    string m_filenam ="";
+
+    public amLog( string zFilename )
+    {
+        m_filenam = zFilename;
+        try 
+        {
+            // Append creates a missing file and writes at its end.
+            fs = System.IO.File.Open(m_filenam, FileMode.Append,FileAccess.Write , FileShare.Write );
+        }
+        catch
+        {
+        }
+    }
+
+    public void WriteLog ( string Strm, string ErrorCause )
+    {
+
+        // Each entry closes the stream and a closed stream reports CanWrite false, so the file is
+        // reopened here in append mode.
+        if (!fs.CanWrite)
+        {
+            fs.Close();
+            fs = System.IO.File.Open(m_filenam, FileMode.Append, FileAccess.Write, FileShare.Write);
+        }
+
+        if (fs.CanWrite)
+        {
+            StreamWriter sw = new StreamWriter(fs);
+            sw.AutoFlush = true;
+            sw.WriteLine("[UStick]");
+            sw.WriteLine("Date & Time : " + String.Format("{0:d/M/yyyy hh:mm:ss}", System.DateTime.Now));
+            sw.WriteLine("[Log]");
+            sw.WriteLine(ErrorCause);
+            sw.WriteLine("[Details]");
+            sw.WriteLine(Strm);
+            if (fs.CanWrite)
+            {
+                // Closing after every entry ends each entry with the file closed.
+                fs.Close();
+            } 
+        }
+
+    }
+    ~amLog()
+    {
+    }
+
+    public void CloseamLog()
+    {
+        fs.Close();
+    }
+}	// end of amLog class
