@@ -15,5 +15,15 @@ namespace UsbStickguard_Update.Properties
                 return defaultInstance;
             }
         }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("http://localhost:8085/")]
+        public string UpdateServer
+        {
+            get
+            {
+                return ((string)(this["UpdateServer"]));
+            }
+        }
     }
 }
