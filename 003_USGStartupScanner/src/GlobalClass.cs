@@ -132,6 +132,57 @@ static internal class GlobalClass
 
     public static string ApplQuardLoctn = (_AppAdd) + "BIN\\Quard\\";
     public static string ComPicpthGi = (_AppAdd) + "BIN\\Theme_Black\\Images\\";
+    public static string ApplLogLoc = (_AppAdd) + "BIN\\Logs\\";
+    // Lower case: ConnectService compares it with lower-cased module paths.
+    public static string ServicePath = ((_AppAdd) + "BIN\\UsbStickGuardService.exe").ToLower();
+
+    /// <summary>
+    /// The shared link to the service, made when first needed.
+    /// </summary>
+    public static USB_Stick_Guard.ConnectService UstickService = null;
+
+    /// <summary>
+    /// Creates the BIN, quarantine and log folders.
+    /// </summary>
+    public static void setGlobalEnviron()
+    {
+        Directory.CreateDirectory(ApplLoctn);
+        Directory.CreateDirectory(ApplQuardLoctn);
+        Directory.CreateDirectory(ApplLogLoc);
+    }
+
+    /// <summary>
+    /// Adds a row to the shared threats window for each non-empty path (Zmdrvz00 resolved against
+    /// the drive when relative), leaving out the names in ExceptionList, and raises the window
+    /// unless bSilent.
+    /// </summary>
+    public static void ProcVirus(string mdrv, string mdrvz00, string Zmdrvz00, string ThreadA, string ThreadB, string Risk, string Status = "Not Blocked", Color? ANewcol = null, bool bSilent = false)
+    {
+        if (Zmdrvz00 != "" && !Path.IsPathRooted(Zmdrvz00) && !(Zmdrvz00.Length > 1 && Zmdrvz00[1] == ':'))
+        {
+            Zmdrvz00 = mdrv + Zmdrvz00;
+        }
+        string[] files = { mdrvz00, Zmdrvz00 };
+        string[] threats = { ThreadA, ThreadB };
+        for (int i = 0; i < files.Length; i++)
+        {
+            if (files[i] == "" || ExceptionList.Contains(Path.GetFileName(files[i].Replace('\\', '/')).ToLower()))
+            {
+                continue;
+            }
+            if (!BNewFrmthret)
+            {
+                NewFrmthret = new USB_Stick_Guard.frmthrts();
+            }
+            BNewFrmthret = true;
+            NewFrmthret.ADD(files[i], threats[i], Risk, Status, files[i], ANewcol ?? Color.Tomato);
+            if (!bSilent)
+            {
+                NewFrmthret.Visible = true;
+                NewFrmthret.TopMost = true;
+            }
+        }
+    }
 
 
     public static bool BNewFrmthret = false;

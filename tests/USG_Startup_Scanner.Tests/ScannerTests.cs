@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using USG_Startup_Scanner;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ScannerTests : IDisposable
+{
+    private readonly string dir = Path.Combine(Path.GetTempPath(), "usgscan-" + Guid.NewGuid().ToString("N"));
+
+    public ScannerTests()
+    {
+        Directory.CreateDirectory(dir);
+        GlobalClass.setGlobalEnviron();
+        GlobalClass.BNewFrmthret = false;
+        GlobalClass.NewFrmthret = null;
+    }
+
+    public void Dispose()
+    {
+        if (GlobalClass.NewFrmthret != null) GlobalClass.NewFrmthret.Dispose();
+        GlobalClass.BNewFrmthret = false;
+        Directory.Delete(dir, true);
+    }
+
+    static List<string[]> Rows()
+    {
+        return GlobalClass.NewFrmthret == null ? new List<string[]>() : GlobalClass.NewFrmthret.lstvw1.Items.Cast<ListViewItem>()
+            .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
+    }
+
+    string Make(string name, bool hidden = false)
+    {
+        string file = Path.Combine(dir, hidden ? "." + name : name);
+        File.WriteAllText(file, name);
+        return file;
+    }
+
+    /// <summary>
+    /// Runs a scan that pumps while the threats window is open on a thread of its own, and lets it
+    /// go once it has reported.
+    /// </summary>
+    static void RunReleased(ThreadStart scan)
+    {
+        Thread thread = new Thread(scan);
+        thread.Start();
+        for (int i = 0; i < 100 && thread.IsAlive && !GlobalClass.BNewFrmthret; i++) Thread.Sleep(50);
+        Thread.Sleep(200);
+        GlobalClass.BNewFrmthret = false;
+        Assert.True(thread.Join(5000));
+    }
+
+    static byte[] Encrypt(string text, string password)
+    {
+        byte[] salt = new byte[16], iv = new byte[16];
+        RandomNumberGenerator.Create().GetBytes(salt);
+        RandomNumberGenerator.Create().GetBytes(iv);
+        using (Aes aes = Aes.Create())
+        {
+            aes.Key = new Rfc2898DeriveBytes(password, salt, 10000).GetBytes(32);
+            aes.IV = iv;
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            return salt.Concat(iv).Concat(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length)).ToArray();
+        }
+    }
+
+    [Fact]
+    public void RunScanReportsTheHiddenProgramOnly()
+    {
+        string hidden = Make("worm.exe", true), plain = Make("tool.exe");
+        RegistryKey run = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+        run.SetValue("TestHidden", "\"" + hidden + "\" -silent");
+        run.SetValue("TestPlain", plain);
+        List<string> seen = new List<string>();
+        try
+        {
+            startupH scanner = new startupH();
+            scanner.OnscanRE += (command, name) => seen.Add(name);
+            scanner.scanStartupR();
+        }
+        finally
+        {
+            run.DeleteValue("TestHidden");
+            run.DeleteValue("TestPlain");
+        }
+        Assert.Contains("TestHidden", seen);
+        Assert.Contains("TestPlain", seen);
+        List<string[]> rows = Rows();
+        Assert.Contains(rows, r => r[0] == "TestHidden [" + hidden + "]" && r[1] == "Start H-Attack" && r[2] == "Maybe High" && r[3] == "Not Blocked");
+        Assert.DoesNotContain(rows, r => r[0].Contains(plain));
+    }
+
+    [Fact]
+    public void HeuristicListsReportTheirFiles()
+    {
+        string db = startupH.GetCurrentDBDirectory() + "ETR\\HERU\\";
+        Directory.CreateDirectory(db);
+        string listed = Make("listed.exe");
+        string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+        string inProfile = "usgtest-" + Guid.NewGuid().ToString("N") + ".exe";
+        File.WriteAllText(Path.Combine(home, inProfile), "x");
+        File.WriteAllBytes(db + "heru.cm.pac", Encrypt(listed + "\r\n" + Path.Combine(dir, "absent.exe") + "\r\n", "DATABASE_KEY_PLACEHOLDER"));
+        File.WriteAllBytes(db + "heru.cm2.pac", Encrypt("%USERPROFILE%\\" + inProfile + "\r\n", "DATABASE_KEY_PLACEHOLDER"));
+        try
+        {
+            new startupH().heuristicscan();
+        }
+        finally
+        {
+            File.Delete(db + "heru.cm.pac");
+            File.Delete(db + "heru.cm2.pac");
+            File.Delete(Path.Combine(home, inProfile));
+        }
+        List<string[]> rows = Rows();
+        Assert.Contains(rows, r => r[0] == "Heuristic [" + listed.ToLower() + "]");
+        Assert.Contains(rows, r => r[0].StartsWith("Heuristic [") && r[0].Contains(inProfile));
+        Assert.Equal(2, rows.Count);
+        Assert.Empty(Directory.GetFiles(home + "\\Local Settings\\Temp\\$ustiktemp\\"));
+    }
+
+    [Fact]
+    public void RemoveAndQuarantineInTheThreatsWindow()
+    {
+        string removed = Make("remove.exe");
+        GlobalClass.ProcVirus(dir, removed, "", "Autorun", "", "High", "Not Blocked", null, true);
+        USB_Stick_Guard.frmthrts window = GlobalClass.NewFrmthret;
+        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnremv_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Assert.False(File.Exists(removed));
+        Assert.Empty(Rows());
+        Assert.False(GlobalClass.BNewFrmthret);
+
+        string quarantined = Make("quarantine.exe");
+        string[] before = Directory.GetFiles(GlobalClass.ApplQuardLoctn);
+        GlobalClass.ProcVirus(dir, quarantined, "", "Autorun", "", "High", "Not Blocked", null, true);
+        window = GlobalClass.NewFrmthret;
+        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnquar_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Assert.False(File.Exists(quarantined));
+        string stored = Directory.GetFiles(GlobalClass.ApplQuardLoctn).Except(before).Single();
+        Assert.Contains("quarantine.exe", stored);
+        Assert.EndsWith("quarantine.exe", new BinaryReader(File.OpenRead(stored)).ReadString());
+    }
+
+    [Fact]
+    public void AutorunEntryIsReadAsWritten()
+    {
+        string inf = Path.Combine(dir, "autorun.inf");
+        File.WriteAllText(inf, "[AutoRun]\r\nicon=x.ico\r\nshellexecute=other.exe\r\nopen=\"sub\\run me.exe\" /q\r\n");
+        Assert.Equal("sub\\run me.exe", ustick_t.DoQuadrinScan(inf));
+        File.WriteAllText(inf, "[other]\r\nopen=no.exe\r\n[autorun]\r\nshellexecute=go.exe -x\r\n");
+        Assert.Equal("go.exe", ustick_t.DoQuadrinScan(inf));
+        File.WriteAllText(inf, "[autorun]\r\nicon=x.ico\r\n");
+        Assert.Equal("", ustick_t.DoQuadrinScan(inf));
+        Assert.Equal("", ustick_t.DoQuadrinScan(Path.Combine(dir, "missing.inf")));
+    }
+
+    [Fact]
+    public void HiddenExecutablesAreReportedAndAllWithAllExe()
+    {
+        string folder = dir + Path.DirectorySeparatorChar;
+        string hidden = Make("hid.exe", true), plain = Make("plain.scr"), text = Make("readme.txt", true);
+        RunReleased(() => ustick_t.DoMACQuadrinScan(folder, false));
+        List<string[]> rows = Rows();
+        Assert.Equal(new[] { hidden }, rows.Select(r => r[0]).ToArray());
+        Assert.Equal("Hidden Executable", rows[0][1]);
+
+        GlobalClass.NewFrmthret.Dispose();
+        RunReleased(() => ustick_t.DoMACQuadrinScan(folder, true));
+        Assert.Equal(new[] { hidden, plain }.OrderBy(f => f), Rows().Select(r => r[0]).OrderBy(f => f));
+    }
+
+    [Fact]
+    public void ProcVirusSkipsExceptionsAndResolvesRelativeTargets()
+    {
+        string drive = dir + Path.DirectorySeparatorChar;
+        GlobalClass.ProcVirus(drive, drive + "NTDETECT.COM", "payload.exe", "Autorun", "Autorun Launch", "High", "Blocked", null, true);
+        List<string[]> rows = Rows();
+        Assert.Single(rows);
+        Assert.Equal(new[] { drive + "payload.exe", "Autorun Launch", "High", "Blocked" }, rows[0]);
+    }
+
+    [Fact]
+    public void DeletingAReadOnlyFileRemovesIt()
+    {
+        string file = Make("locked.exe");
+        File.SetAttributes(file, FileAttributes.ReadOnly);
+        Assert.Equal(1, new DoDelete().DoDeleteFile(file));
+        Assert.False(File.Exists(file));
+    }
+
+    [Fact]
+    public void DatabaseFileDecrypts()
+    {
+        Assert.Equal("c:\\x.exe\r\n", Encoding.UTF8.GetString(Encryption.EncDec.Decrypt(Encrypt("c:\\x.exe\r\n", "pw"), "pw")));
+        Assert.ThrowsAny<CryptographicException>(() => Encryption.EncDec.Decrypt(Encrypt("c:\\x.exe\r\n", "pw"), "other"));
+    }
+
+    [Fact]
+    public void DriveListAddsOnceAndRemoves()
+    {
+        Assert.True(GlobalClass.AddTrmp("Q:\\"));
+        Assert.False(GlobalClass.AddTrmp("q:\\"));
+        Assert.True(GlobalClass.RemTrmp("Q:\\"));
+        Assert.False(GlobalClass.RemTrmp("q:\\"));
+        Assert.True(GlobalClass.AddTrmp("q:\\"));
+        Assert.True(GlobalClass.RemTrmp("q:\\"));
+    }
+}
