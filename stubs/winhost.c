@@ -1,7 +1,7 @@
 /* Stand-in for the Windows host under Mono (not Windows itself): the kernel32 and user32 calls the
  * programs make, and Windows' file-name rules (`\` as separator, case-insensitive names) for the
- * native file calls of Mono and libgdiplus. Loaded with LD_PRELOAD, and beside the programs as
- * libkernel32.so, libUser32.so and libUser32.DLL.so.
+ * native file calls of Mono and libgdiplus and the program paths it starts. Loaded with
+ * LD_PRELOAD, and beside the programs as libkernel32.so, libUser32.so and libUser32.DLL.so.
  * Build: gcc -shared -fPIC -O2 -o libkernel32.so stubs/winhost.c -ldl */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -84,6 +84,32 @@ int rename(const char *from, const char *to)
     char a[PATH_MAX], b[PATH_MAX];
     REAL(rename);
     return real(winpath(from, a), winpath(to, b));
+}
+int link(const char *from, const char *to)
+{
+    char a[PATH_MAX], b[PATH_MAX];
+    REAL(link);
+    return real(winpath(from, a), winpath(to, b));
+}
+
+/* A program path given with `\` (as the programs build them) reaches the new process as a real
+ * path, so Mono finds the program's folder. */
+int execve(const char *file, char *const argv[], char *const envp[])
+{
+    char buf[PATH_MAX], *args[256];
+    int i, result;
+    REAL(execve);
+    for (i = 0; argv[i] && i < 255; i++) {
+        args[i] = argv[i];
+        if (strchr(argv[i], '\\')) {
+            const char *fixed = winpath(argv[i], buf);
+            if (fixed != argv[i] && exists(fixed)) args[i] = strdup(fixed);
+        }
+    }
+    args[i] = NULL;
+    result = real(winpath(file, buf), args, envp);
+    for (i = 0; args[i]; i++) if (args[i] != argv[i]) free(args[i]);
+    return result;
 }
 
 /* kernel32: the Windows folder is $windir; the system folder is its system32. */

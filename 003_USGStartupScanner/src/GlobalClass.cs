@@ -142,6 +142,27 @@ static internal class GlobalClass
     public static USB_Stick_Guard.ConnectService UstickService = null;
 
     /// <summary>
+    /// The update listener's thread, which Exit ends.
+    /// </summary>
+    public static System.Threading.Thread UpdaterThread;
+
+    public static void CreateServiceLink()
+    {
+        if (UstickService == null)
+        {
+            UstickService = new USB_Stick_Guard.ConnectService();
+        }
+    }
+
+    /// <summary>
+    /// True while the drive, lower-cased, is in the AddTrmp list.
+    /// </summary>
+    public static bool isInArray(string mzdrv1)
+    {
+        return Xelements.Contains(mzdrv1.ToLower());
+    }
+
+    /// <summary>
     /// Creates the BIN, quarantine and log folders.
     /// </summary>
     public static void setGlobalEnviron()

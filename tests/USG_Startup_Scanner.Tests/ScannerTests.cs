@@ -21,21 +21,13 @@ public class ScannerTests : IDisposable
     {
         Directory.CreateDirectory(dir);
         GlobalClass.setGlobalEnviron();
-        GlobalClass.BNewFrmthret = false;
-        GlobalClass.NewFrmthret = null;
+        Threats.Reset();
     }
 
     public void Dispose()
     {
-        if (GlobalClass.NewFrmthret != null) GlobalClass.NewFrmthret.Dispose();
-        GlobalClass.BNewFrmthret = false;
+        Threats.Reset();
         Directory.Delete(dir, true);
-    }
-
-    static List<string[]> Rows()
-    {
-        return GlobalClass.NewFrmthret == null ? new List<string[]>() : GlobalClass.NewFrmthret.lstvw1.Items.Cast<ListViewItem>()
-            .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToList();
     }
 
     string Make(string name, bool hidden = false)
@@ -43,20 +35,6 @@ public class ScannerTests : IDisposable
         string file = Path.Combine(dir, hidden ? "." + name : name);
         File.WriteAllText(file, name);
         return file;
-    }
-
-    /// <summary>
-    /// Runs a scan that pumps while the threats window is open on a thread of its own, and lets it
-    /// go once it has reported.
-    /// </summary>
-    static void RunReleased(ThreadStart scan)
-    {
-        Thread thread = new Thread(scan);
-        thread.Start();
-        for (int i = 0; i < 100 && thread.IsAlive && !GlobalClass.BNewFrmthret; i++) Thread.Sleep(50);
-        Thread.Sleep(200);
-        GlobalClass.BNewFrmthret = false;
-        Assert.True(thread.Join(5000));
     }
 
     static byte[] Encrypt(string text, string password)
@@ -94,7 +72,7 @@ public class ScannerTests : IDisposable
         }
         Assert.Contains("TestHidden", seen);
         Assert.Contains("TestPlain", seen);
-        List<string[]> rows = Rows();
+        List<string[]> rows = Threats.Rows();
         Assert.Contains(rows, r => r[0] == "TestHidden [" + hidden + "]" && r[1] == "Start H-Attack" && r[2] == "Maybe High" && r[3] == "Not Blocked");
         Assert.DoesNotContain(rows, r => r[0].Contains(plain));
     }
@@ -120,7 +98,7 @@ public class ScannerTests : IDisposable
             File.Delete(db + "heru.cm2.pac");
             File.Delete(Path.Combine(home, inProfile));
         }
-        List<string[]> rows = Rows();
+        List<string[]> rows = Threats.Rows();
         Assert.Contains(rows, r => r[0] == "Heuristic [" + listed.ToLower() + "]");
         Assert.Contains(rows, r => r[0].StartsWith("Heuristic [") && r[0].Contains(inProfile));
         Assert.Equal(2, rows.Count);
@@ -135,7 +113,7 @@ public class ScannerTests : IDisposable
         USB_Stick_Guard.frmthrts window = GlobalClass.NewFrmthret;
         typeof(USB_Stick_Guard.frmthrts).GetMethod("btnremv_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
         Assert.False(File.Exists(removed));
-        Assert.Empty(Rows());
+        Assert.Empty(Threats.Rows());
         Assert.False(GlobalClass.BNewFrmthret);
 
         string quarantined = Make("quarantine.exe");
@@ -167,14 +145,14 @@ public class ScannerTests : IDisposable
     {
         string folder = dir + Path.DirectorySeparatorChar;
         string hidden = Make("hid.exe", true), plain = Make("plain.scr"), text = Make("readme.txt", true);
-        RunReleased(() => ustick_t.DoMACQuadrinScan(folder, false));
-        List<string[]> rows = Rows();
+        Threats.RunReleased(() => ustick_t.DoMACQuadrinScan(folder, false));
+        List<string[]> rows = Threats.Rows();
         Assert.Equal(new[] { hidden }, rows.Select(r => r[0]).ToArray());
         Assert.Equal("Hidden Executable", rows[0][1]);
 
         GlobalClass.NewFrmthret.Dispose();
-        RunReleased(() => ustick_t.DoMACQuadrinScan(folder, true));
-        Assert.Equal(new[] { hidden, plain }.OrderBy(f => f), Rows().Select(r => r[0]).OrderBy(f => f));
+        Threats.RunReleased(() => ustick_t.DoMACQuadrinScan(folder, true));
+        Assert.Equal(new[] { hidden, plain }.OrderBy(f => f), Threats.Rows().Select(r => r[0]).OrderBy(f => f));
     }
 
     [Fact]
@@ -182,7 +160,7 @@ public class ScannerTests : IDisposable
     {
         string drive = dir + Path.DirectorySeparatorChar;
         GlobalClass.ProcVirus(drive, drive + "NTDETECT.COM", "payload.exe", "Autorun", "Autorun Launch", "High", "Blocked", null, true);
-        List<string[]> rows = Rows();
+        List<string[]> rows = Threats.Rows();
         Assert.Single(rows);
         Assert.Equal(new[] { drive + "payload.exe", "Autorun Launch", "High", "Blocked" }, rows[0]);
     }

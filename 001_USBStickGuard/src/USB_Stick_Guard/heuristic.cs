@@ -96,7 +96,7 @@ namespace USB_Stick_Guard
             try
             {
                 string root = Path.GetFullPath(mdrv);
-                if (!root.EndsWith(@"\")) root += @"\";
+                if (!root.EndsWith(@"\") && !root.EndsWith("/")) root += Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(Path.Combine(root, entry));
                 if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase) && full.Length > root.Length)
                 {
