@@ -58,13 +58,18 @@ namespace UsbStickguard_Update
     {
         private const string possibleInstallInfo = @"SOFTWARE\Ralsarel\Security\APPS\USB Stick Guard\";
 
+        /// <summary>
+        /// A value the installer stored beside SetupAPP's Install, or "" when there is none.
+        /// </summary>
+        internal static string InstallValue(string name)
+        {
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(possibleInstallInfo, false);
+            return key == null ? "" : key.GetValue(name, "").ToString();
+        }
+
         public string currentVersion
         {
-            get
-            {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(possibleInstallInfo, false);
-                return key == null ? "" : key.GetValue("Version", "").ToString();
-            }
+            get { return InstallValue("Version"); }
         }
 
         private static System.Version parse(string version)
@@ -98,8 +103,7 @@ namespace CryptoService
         /// </summary>
         public static string Value()
         {
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Ralsarel\Security\APPS\USB Stick Guard\", false);
-            return key == null ? "" : key.GetValue("Key", "").ToString();
+            return UsbStickguard_Update.Version.InstallValue("Key");
         }
     }
 }
