@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 
 /// <summary>
 /// Moves a detected file into a quarantine file, which records the original path.
@@ -34,19 +33,14 @@ public class DoQuadrn
     }
 
     /// <summary>
-    /// Stores the file (with a key, its bytes mixed with it) and removes the original; true only
-    /// when the original is gone.
+    /// Stores the file's path and bytes and removes the original; true only when the original is
+    /// gone.
     /// </summary>
     public bool DoQuadrnFileCreate(string file, string key)
     {
         try
         {
             byte[] data = File.ReadAllBytes(file);
-            byte[] mix = Encoding.UTF8.GetBytes(key ?? "");
-            for (int i = 0; mix.Length > 0 && i < data.Length; i++)
-            {
-                data[i] ^= mix[i % mix.Length];
-            }
             using (BinaryWriter writer = new BinaryWriter(File.Create(quarantineFile)))
             {
                 writer.Write(file);

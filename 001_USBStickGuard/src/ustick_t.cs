@@ -57,13 +57,12 @@ static class ustick_t
     }
 
     /// <summary>
-    /// Reports the hidden executables at the top of the drive (every executable with bAllExe, and
-    /// those in sub-folders with bSubFolders). A thread without a message loop of its own keeps
-    /// pumping while the threats window is open.
+    /// Reports the hidden executables at the top of the drive (every executable with bAllExe).
+    /// A thread without a message loop of its own keeps pumping while the threats window is open.
     /// </summary>
     public static void DoMACQuadrinScan(string drive, bool bAllExe, bool bSubFolders)
     {
-        if (ScanFolder(drive, bAllExe, bSubFolders) && !Application.MessageLoop)
+        if (ScanFolder(drive, bAllExe) && !Application.MessageLoop)
         {
             while (GlobalClass.BNewFrmthret == true)
             {
@@ -73,7 +72,7 @@ static class ustick_t
         }
     }
 
-    private static bool ScanFolder(string folder, bool bAllExe, bool bSubFolders)
+    private static bool ScanFolder(string folder, bool bAllExe)
     {
         bool reported = false;
         try
@@ -85,13 +84,6 @@ static class ustick_t
                 {
                     GlobalClass.ProcVirus(folder, file, "", "Hidden Executable", "", "High");
                     reported = true;
-                }
-            }
-            if (bSubFolders)
-            {
-                foreach (string sub in Directory.GetDirectories(folder))
-                {
-                    reported |= ScanFolder(sub, bAllExe, true);
                 }
             }
         }
