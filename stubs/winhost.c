@@ -1,7 +1,8 @@
 /* Stand-in for the Windows host under Mono (not Windows itself): the kernel32 and user32 calls the
  * programs make, and Windows' file-name rules (`\` as separator, case-insensitive names) for the
- * native file calls of Mono and libgdiplus and the program paths it starts. Loaded with
- * LD_PRELOAD, and beside the programs as libkernel32.so, libUser32.so and libUser32.DLL.so.
+ * native file calls of Mono and libgdiplus and the program paths it starts; also the unlock call of
+ * the tray's native AmUstkUn.dll, which is not in this repository. Loaded with LD_PRELOAD, and
+ * beside the programs as libkernel32.so, libUser32.so, libUser32.DLL.so and libAmUstkUn.dll.so.
  * Build: gcc -shared -fPIC -O2 -o libkernel32.so stubs/winhost.c -ldl */
 #define _GNU_SOURCE
 #include <ctype.h>
@@ -14,6 +15,8 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <linux/fs.h>
+#include <sys/ioctl.h>
 #include <sys/stat.h>
 #include <unistd.h>
 
@@ -136,6 +139,27 @@ unsigned int GetSystemDirectory(char *buffer, unsigned int size)
     return answer(dir, buffer, size);
 }
 unsigned int GetSystemDirectoryA(char *buffer, unsigned int size) { return GetSystemDirectory(buffer, size); }
+
+/* kernel32: this host runs no file work at its next start, so a delete put off until then (the
+ * only move the programs ask for) cannot be queued, and the call fails. */
+int MoveFileEx(const char *from, const char *to, int flags) { (void)from; (void)to; (void)flags; return 0; }
+
+/* AmUstkUn.dll: here a file is locked against deletion by its immutable or append-only flag;
+ * _tunlock clears both and answers 1 when the file then opens for writing, else 0. */
+int _tunlock(const char *path)
+{
+    int fd = open(path, O_RDONLY | O_NONBLOCK), flags = 0;
+    if (fd < 0) return 0;
+    if (ioctl(fd, FS_IOC_GETFLAGS, &flags) == 0 && (flags & (FS_IMMUTABLE_FL | FS_APPEND_FL))) {
+        flags &= ~(FS_IMMUTABLE_FL | FS_APPEND_FL);
+        ioctl(fd, FS_IOC_SETFLAGS, &flags);
+    }
+    close(fd);
+    fd = open(path, O_RDWR);
+    if (fd < 0) return 0;
+    close(fd);
+    return 1;
+}
 
 /* INI files: [section] lines, key=value lines; names compare case-insensitively. */
 static char *trim(char *s)

@@ -181,6 +181,8 @@ public class DoDelete
 
         try
         {
+            // A file still there is deleted once more, so a lock throws into the unlock path below.
+            if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
             if (!System.IO.File.Exists(INIPath))
             {
                 if (System.IO.File.Exists(INIPath)) return 0;
@@ -214,7 +216,7 @@ public class DoDelete
             // is enough to go on.
             if (UnlockEx(INIPath))
             {
-                if (islocked(INIPath))
+                if (!islocked(INIPath))
                 {
                     try
                     {
@@ -271,6 +273,8 @@ public class DoDelete
             }
             try
             {
+                // The last delete; when it throws, only a delete at the next boot is left.
+                if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
                 if (!System.IO.File.Exists(INIPath))
                 {
                     if (System.IO.File.Exists(INIPath)) return 0;

@@ -23,11 +23,19 @@ public class amLog
     {
 
         // Each entry closes the stream and a closed stream reports CanWrite false, so the file is
-        // reopened here in append mode.
-        if (!fs.CanWrite)
+        // reopened here in append mode. A log that cannot be opened is skipped, as in the
+        // constructor.
+        if (fs == null || !fs.CanWrite)
         {
-            fs.Close();
-            fs = System.IO.File.Open(m_filenam, FileMode.Append, FileAccess.Write, FileShare.Write);
+            try
+            {
+                if (fs != null) fs.Close();
+                fs = System.IO.File.Open(m_filenam, FileMode.Append, FileAccess.Write, FileShare.Write);
+            }
+            catch
+            {
+                return;
+            }
         }
 
         if (fs.CanWrite)
@@ -35,7 +43,7 @@ public class amLog
             StreamWriter sw = new StreamWriter(fs);
             sw.AutoFlush = true;
             sw.WriteLine("[UStick]");
-            sw.WriteLine("Date & Time : " + String.Format("{0:d/M/yyyy hh:mm:ss}", System.DateTime.Now));
+            sw.WriteLine("Date & Time : " + String.Format("{0:d/M/yyyy HH:mm:ss}", System.DateTime.Now));
             sw.WriteLine("[Log]");
             sw.WriteLine(ErrorCause);
             sw.WriteLine("[Details]");
@@ -54,6 +62,6 @@ public class amLog
 
     public void CloseamLog()
     {
-        fs.Close();
+        if (fs != null) fs.Close();
     }
 }	// end of amLog class

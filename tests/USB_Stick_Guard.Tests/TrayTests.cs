@@ -167,6 +167,29 @@ public class TrayTests : IDisposable
     }
 
     [Fact]
+    public void WindowRestartedInThisProcessIsNoSecondInstance()
+    {
+        bool? again = null;
+        Thread check = new Thread(() =>
+        {
+            new USB_Stick_Guard.InstancePreserve().Terminateif_LocalInstance();
+            again = new USB_Stick_Guard.InstancePreserve().Terminateif_LocalInstance();
+        }) { IsBackground = true };
+        check.Start();
+        Assert.True(check.Join(5000));
+        Assert.False(again);
+    }
+
+    [Fact]
+    public void LogThatCannotBeOpenedIsSkipped()
+    {
+        amLog log = new amLog(Path.Combine(dir, "missing", "x.log"));
+        log.WriteLog("entry", "cause");
+        log.CloseamLog();
+        Assert.False(Directory.Exists(Path.Combine(dir, "missing")));
+    }
+
+    [Fact]
     public void PipeServerHandshakeAcceptsOnlyTheRightHash()
     {
         Assert.True(Handshake(token => new Pipe_Client.StreamString(Stream.Null).getpublickTokenHash(token)));

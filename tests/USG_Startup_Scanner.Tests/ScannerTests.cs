@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -125,6 +127,12 @@ public class ScannerTests : IDisposable
         string stored = Directory.GetFiles(GlobalClass.ApplQuardLoctn).Except(before).Single();
         Assert.Contains("quarantine.exe", stored);
         Assert.EndsWith("quarantine.exe", new BinaryReader(File.OpenRead(stored)).ReadString());
+
+        // Work done before the wait dialog is up still closes it.
+        Thread wait = window.CreateInstThread();
+        wait.Start();
+        window._AbortInstThread();
+        Assert.True(wait.Join(5000));
     }
 
     [Fact]
@@ -165,13 +173,38 @@ public class ScannerTests : IDisposable
         Assert.Equal(new[] { drive + "payload.exe", "Autorun Launch", "High", "Blocked" }, rows[0]);
     }
 
+    static void Chattr(string flag, string path)
+    {
+        Process.Start("chattr", flag + " " + path).WaitForExit();
+    }
+
     [Fact]
-    public void DeletingAReadOnlyFileRemovesIt()
+    public void DeletingAReadOnlyOrLockedFile()
     {
         string file = Make("locked.exe");
         File.SetAttributes(file, FileAttributes.ReadOnly);
         Assert.Equal(1, new DoDelete().DoDeleteFile(file));
         Assert.False(File.Exists(file));
+
+        // The immutable flag is this host's lock: the unlock lifts it from a file, and a locked
+        // folder leaves only the delete at the next boot.
+        GlobalClass.UstickService = (USB_Stick_Guard.ConnectService)FormatterServices.GetUninitializedObject(typeof(USB_Stick_Guard.ConnectService));
+        file = Make("immutable.exe");
+        Chattr("+i", file);
+        Assert.Equal(1, new DoDelete().DoDeleteFile(file));
+        Assert.False(File.Exists(file));
+
+        file = Make("infolder.exe");
+        Chattr("+i", dir);
+        try
+        {
+            Assert.Equal(2, new DoDelete().DoDeleteFile(file));
+            Assert.True(File.Exists(file));
+        }
+        finally
+        {
+            Chattr("-i", dir);
+        }
     }
 
     [Fact]

@@ -161,6 +161,7 @@ namespace Pipe_Client
             }
 	        catch (System.Exception )
 	        {
+                ClosePipe();
                 return false;
 	        }         
 

@@ -47,8 +47,9 @@ namespace USB_Stick_Guard
             {
                 try
                 {
-                foreach (Process modpath in Process.GetProcesses().Where(s => (s.Modules[0].FileName.Replace(@"\??\", ""))
-                    .ToLower().Equals(GlobalClass.ServicePath)))
+                // A process whose modules cannot be read is passed over, not the end of the search.
+                foreach (Process modpath in Process.GetProcesses().Where(s => { try { return (s.Modules[0].FileName.Replace(@"\??\", ""))
+                    .ToLower().Equals(GlobalClass.ServicePath); } catch { return false; } }))
                 {
                     modpath.Kill();
                 }
@@ -126,6 +127,7 @@ namespace USB_Stick_Guard
 
                 }
 
+                if (NewPipe_Client != null) NewPipe_Client.ClosePipe();
                 NewPipe_Client = new Pipe_Client.pipeClient();
                 NewPipe_Client.PipeName = "UstickMagicPipe";
                 return NewPipe_Client.CreateClientPipe();

@@ -32,6 +32,8 @@ namespace USB_Stick_Guard
             public bool Terminateif_LocalInstance()
             {
                 bool firstInstance;
+                // A window that Main restarts in this process finds the mutex this process holds.
+                if (mutex != null) return false;
                 // The mutex is not owned. Only its existence signals that another copy is running.
                 mutex = new Mutex(false, getAppUniqueId(), out firstInstance);
                 if (!firstInstance)

@@ -30,7 +30,8 @@ namespace USB_Stick_Guard
             lstvw1.Columns.Add("Threat Type", lstvw1.Width / 3);
             // With the designer width of 543, each third is 181, so Risk gets 81.
             lstvw1.Columns.Add("Risk", (lstvw1.Width / 3) - 100);
-            lstvw1.Columns.Add("Status", (lstvw1.Width / 3) -195);
+            // -2 gives the last column the rest of the list's width, for the failure texts.
+            lstvw1.Columns.Add("Status", -2);
             lstvw1.GridLines = true;
             lstvw1.FullRowSelect = true;
    
@@ -48,16 +49,33 @@ namespace USB_Stick_Guard
         /// </summary>
         public void _CreateInstThread()
         {
-            _frmmsg = new frmmsg();
-            _frmmsg._create_wait();
-            _frmmsg.ShowDialog();
-            
-
+            try
+            {
+                _frmmsg = new frmmsg();
+                _frmmsg._create_wait();
+                _frmmsg.Shown += delegate { _frmmsgShown.Set(); };
+                _frmmsg.ShowDialog();
+            }
+            catch (ThreadInterruptedException)
+            {
+                // The click handler's interrupt only ends the wait; the dialog goes with this thread.
+                _frmmsg = null;
+                _frmmsgShown.Set();
+            }
         }
+
+        /// <summary>
+        /// Set once the wait dialog is up, or its thread is interrupted before, so _AbortInstThread
+        /// never runs ahead of it. Its own thread, which may hold the interrupt, never waits for it.
+        /// </summary>
+        private readonly ManualResetEvent _frmmsgShown = new ManualResetEvent(false);
 
         public void _AbortInstThread()
         {
-
+            if (_frmmsg == null || !_frmmsg.IsHandleCreated)
+                _frmmsgShown.WaitOne();
+            if (_frmmsg == null)
+                return;
             if (_frmmsg.InvokeRequired)
             {
                 _frmmsg.Invoke(new Doinvokes(_AbortInstThread));
@@ -75,6 +93,7 @@ namespace USB_Stick_Guard
 
         public Thread CreateInstThread()
         {
+            _frmmsgShown.Reset();
             return new Thread(
 
                 delegate()

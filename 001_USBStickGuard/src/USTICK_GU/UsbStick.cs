@@ -218,13 +218,13 @@ namespace USTICK_GU
         }
 
         /// <summary>
-        /// Writes the sender type and the terminating flag to AppErLOG.log under the application
-        /// log folder.
+        /// Writes the exception, the sender type and the terminating flag to AppErLOG.log under the
+        /// application log folder.
         /// </summary>
         void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             amLog mlog = new amLog(GlobalClass.ApplLogLoc + "AppErLOG.log");
-            mlog.WriteLog("ExceptionObject:" + e.GetType().ToString() + " IsTerminating:" + e.IsTerminating.ToString() + " UnhandledException:" + sender.GetType().ToString(), "UnhandledException sender : " + sender.ToString());
+            mlog.WriteLog("ExceptionObject:" + e.ExceptionObject.ToString() + " IsTerminating:" + e.IsTerminating.ToString() + " UnhandledException:" + sender.GetType().ToString(), "UnhandledException sender : " + sender.ToString());
         }
       
 
@@ -569,10 +569,13 @@ namespace USTICK_GU
             {
 
                 mUSBSeting_Dyanam BSetng = new mUSBSeting_Dyanam();
-                // The settings file is read on a separate thread.
-                new Thread(new ThreadStart(() => {
+                // The settings file is read on a separate thread, which is awaited before its flags
+                // are used below.
+                Thread settingsThread = new Thread(new ThreadStart(() => {
                     BSetng.ReadSetings();
-                })).Start();
+                }));
+                settingsThread.Start();
+                settingsThread.Join();
                  if (BSetng.m_FirstRun == true)
                     {
                         notifyIcon1.BalloonTipTitle = "USB Stick Guard 1.6"; 

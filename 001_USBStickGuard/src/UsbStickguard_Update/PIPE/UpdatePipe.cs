@@ -18,23 +18,27 @@ namespace UsbStickguard_Update.PIPE
         private Pipe_Server.pipeServer _newpipeServer;
 
         /// <summary>
-        /// Blocks until a pipe server exists and one handshake has finished. Any exception starts
-        /// the whole cycle again.
+        /// Blocks until a pipe server exists and one handshake has finished. Any exception closes
+        /// the pipe and starts the whole cycle again, in this loop.
         /// </summary>
         public void Connect()
         {
-            try
+            while (true)
             {
-                // Retries with no delay until CreateServerPipe reports success.
-                do
+                try
                 {
+                    // Retries with no delay until CreateServerPipe reports success.
+                    do
+                    {
+                    }
+                    while (!this._newpipeServer.CreateServerPipe());
+                    this.isValidServer();
+                    return;
                 }
-                while (!this._newpipeServer.CreateServerPipe());
-                this.isValidServer();
-            }
-            catch
-            {
-                this.Connect();
+                catch
+                {
+                    this._newpipeServer.ClosePipe();
+                }
             }
         }
 
@@ -71,16 +75,19 @@ namespace UsbStickguard_Update.PIPE
                 {
                     received = this._newpipeServer.ReadPipe();
                 }
-                // The second message must match UpdateRequest exactly. Otherwise the method
-                // returns without restarting the listener.
+                // The second message must match UpdateRequest exactly. Otherwise the exception
+                // makes Connect start the listener again.
                 if (received == "/APP VER : 1.2|Updater : 0.5|{R-U-12555-87Z55-ATQW-3014}|[0-78110-00331-741A0-R021]")
                 {
                     this.SendUpdateResponse();
                 }
+                else
+                    throw new System.IO.InvalidDataException(received);
             }
             catch
             {
-                this.Connect();
+                // Connect starts the cycle again.
+                throw;
             }
         }
 
