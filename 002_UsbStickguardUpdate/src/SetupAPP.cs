@@ -10,14 +10,15 @@ namespace UsbStickguard_Update
         public string InstallPath
         {
             get { return _installpath; }
-            // The registry is written, but _installpath keeps the value read in the constructor;
-            // writing under HKLM needs write access there.
+            // The registry is written, and then _installpath; writing under HKLM needs write access
+            // there, and a missing key is made.
             set {
                 
 
                 RegistryKey localMachineRegistry = Registry.LocalMachine;
-                RegistryKey NetSoftwareKey = localMachineRegistry.OpenSubKey(possibleInstallInfo, true);
-                NetSoftwareKey.SetValue(possibleInstallInfo_ky, value);
+                using (RegistryKey NetSoftwareKey = localMachineRegistry.CreateSubKey(possibleInstallInfo))
+                    NetSoftwareKey.SetValue(possibleInstallInfo_ky, value);
+                _installpath = value;
 
 
             }
@@ -25,9 +26,13 @@ namespace UsbStickguard_Update
         public SetupAPP()
         {
             RegistryKey localMachineRegistry = Registry.LocalMachine;
-            RegistryKey NetSoftwareKey = localMachineRegistry.OpenSubKey(possibleInstallInfo, false);
-            // A missing value gives ""; "as string" gives null for a non-string value.
-            _installpath = NetSoftwareKey.GetValue(possibleInstallInfo_ky, "")as string;
+            using (RegistryKey NetSoftwareKey = localMachineRegistry.OpenSubKey(possibleInstallInfo, false))
+            {
+                // A missing key (not installed) or value gives ""; "as string" gives null for a
+                // non-string value.
+                if (NetSoftwareKey != null)
+                    _installpath = NetSoftwareKey.GetValue(possibleInstallInfo_ky, "")as string;
+            }
 
 
         }

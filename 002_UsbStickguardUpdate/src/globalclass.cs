@@ -17,7 +17,8 @@ namespace UsbStickguard_Update
         public static utUpdater _utUpdater = new utUpdater();
 
         /// <summary>
-        /// Read on every use, so a machine without the install key throws inside the caller's try.
+        /// Read on every use; on a machine without the install key it is the bare separator, where
+        /// the caller finds no inst.exe.
         /// </summary>
         public static string _SetupInstallPath
         {

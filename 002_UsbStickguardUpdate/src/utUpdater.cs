@@ -53,10 +53,11 @@ namespace UsbStickguard_Update
 
         public bool isValidUpdaterHash(string _configfile)
         {
-            if (updaterInfo == null)
+            // No file list yet means the config was not parsed.
+            if (updaterInfo._updaterFiles_absolPath == null)
                 parseUpdaterConfig(_configfile);
 
-            if (updaterInfo != null)
+            if (updaterInfo._updaterFiles_absolPath != null)
             {
                 for (int i = 0; i < updaterInfo._updaterFiles_absolPath.Length; i++)
                 {

@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
 using UsbStickguard_Update;
 using UsbStickguard_Update.fenroroListUserControl;
 using UsbStickguard_Update.Net;
@@ -70,6 +73,7 @@ public class UpdaterTests
         utUpdater updater = new utUpdater();
         Assert.True(updater.parseUpdaterConfig(config));
         Assert.True(updater.isValidUpdaterHash(config));
+        Assert.True(new utUpdater().isValidUpdaterHash(config));
 
         File.WriteAllBytes(tmp + "h.bin", new byte[] { 5, 6, 8 });
         Assert.False(updater.isValidUpdaterHash(config));
@@ -83,6 +87,28 @@ public class UpdaterTests
         Assert.True(version.isNewVersion("1.10"));
         Assert.False(version.isNewVersion("1.9"));
         Assert.False(version.isNewVersion("1.8.5"));
+    }
+
+    [Fact]
+    public void InstallPathComesFromTheInstallKey()
+    {
+        const string key = @"SOFTWARE\Ralsarel\Security\APPS\USB Stick Guard\";
+        Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(key, false);
+        Assert.Equal(Path.DirectorySeparatorChar.ToString(), globalclass._SetupInstallPath);
+        Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key).SetValue("Install", "/opt/usg");
+        Assert.Equal("/opt/usg/", globalclass._SetupInstallPath);
+    }
+
+    [Fact]
+    public void WheelScrollsTheListOneStepAfterResizes()
+    {
+        fenroroList list = new fenroroList();
+        list.Size = new Size(600, 190);
+        list.Size = new Size(610, 200);
+        PictureBox pane = (PictureBox)typeof(fenroroList).GetField("pictlst", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
+        ((VScrollBar)typeof(fenroroList).GetField("pictlstScrollBar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list)).Maximum = 1000;
+        typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120) });
+        Assert.Equal(-120, pane.Top);
     }
 
     [Fact]

@@ -18,20 +18,23 @@ namespace UsbStickguard_Update.PIPE
         Pipe_Client.pipeClient _newpipeClient;
         public void connect()
         {
-            try
+            while (true)
             {
-                // The log line runs once for every attempt that returns false.
-                while (!_newpipeClient.CreateClientPipe())
+                try
                 {
+                    // The log line runs once for every attempt that returns false.
+                    while (!_newpipeClient.CreateClientPipe())
+                    {
 
-                    EventLogger.Write("Server", "Updater Connected to : @Server ");
+                        EventLogger.Write("Server", "Updater Connected to : @Server ");
 
+                    }
+                    return;
                 }
-            }
-            catch
-            {
-                // Any exception starts the whole connect over.
-                connect();
+                catch
+                {
+                    // Any exception starts the whole connect over, in this loop.
+                }
             }
         }
         public UpdatePipe()
@@ -48,9 +51,9 @@ namespace UsbStickguard_Update.PIPE
             {
                 _newpipeClient.WritePipe(UpdateisValidRequest);
                 string _rpl = "";
-                // Empty reads are retried with no timeout; the loop ends on the first non-empty
-                // reply.
-                while (_rpl == "")
+                // Empty reads are retried with no timeout while the pipe is connected; the loop ends
+                // on the first non-empty reply, or with "" once the server is gone.
+                while (_rpl == "" && _newpipeClient.IsConnected)
                 {
                     _rpl = _newpipeClient.ReadPipe();
 
@@ -81,7 +84,8 @@ namespace UsbStickguard_Update.PIPE
                 _newpipeClient.WritePipe(UpdateRequest);
                 string _rpl="";
 
-                while (_rpl == "")
+                // A server gone without a reply leaves "" and so 0.
+                while (_rpl == "" && _newpipeClient.IsConnected)
                 { _rpl = _newpipeClient.ReadPipe();
                     
                     

@@ -35,6 +35,8 @@ namespace UsbStickguard_Update.fenroroListUserControl
             pictlstScrollBar.Left = pictlst.Width;
             pictlstScrollBar.Top = 0;
 
+            // Attached once, however often the control is resized.
+            this.pictlst.MouseWheel -= new MouseEventHandler(pictlst_MouseWheel);
             this.pictlst.MouseWheel += new MouseEventHandler(pictlst_MouseWheel);
         }
 
@@ -92,7 +94,10 @@ namespace UsbStickguard_Update.fenroroListUserControl
                 foreach (Control c in neWlistitem)
                 {
                     if (!c.Equals(pictlistitem))
+                    {
                         pictlst.Controls.Remove(c);
+                        c.Dispose();
+                    }
                 }
             }
 
@@ -175,12 +180,14 @@ namespace UsbStickguard_Update.fenroroListUserControl
             watch.Stop();
 
             // Entries already marked as started are skipped, so a second call starts only entries
-            // added since the last run, and the completion handler is attached once per entry.
+            // added since the last run, and the completion handler is attached once per entry,
+            // also to the first item control, which stays across a Clear.
             for (int i = 0; i <= _itemCount; i++)
             {
                 if (!neWitemz[i].downloadStarted)
                 {
                     neWitemz[i].downloadStarted = true;
+                    neWlistitem[i].DownloadFileCompleted -= new utklistitem.DownloadHandler(fenroroList_DownloadFileCompleted);
                     neWlistitem[i].DownloadFileCompleted += new utklistitem.DownloadHandler(fenroroList_DownloadFileCompleted);
                     neWlistitem[i].StartDownload(neWitemz[i]._url, neWitemz[i]._targ, i, true);
                     // Clear sets this flag, so after a Clear there is a pause between each
