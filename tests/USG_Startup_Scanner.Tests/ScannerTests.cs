@@ -208,6 +208,15 @@ public class ScannerTests : IDisposable
     }
 
     [Fact]
+    public void SecondScannerEndsBeforeItsWindow()
+    {
+        new USB_Stick_Guard.InstancePreserve().Terminateif_LocalInstance();
+        Thread second = new Thread(() => typeof(frmscanner).Assembly.EntryPoint.Invoke(null, null)) { IsBackground = true };
+        second.Start();
+        Assert.True(second.Join(5000));
+    }
+
+    [Fact]
     public void DatabaseFileDecrypts()
     {
         Assert.Equal("c:\\x.exe\r\n", Encoding.UTF8.GetString(Encryption.EncDec.Decrypt(Encrypt("c:\\x.exe\r\n", "pw"), "pw")));

@@ -11,9 +11,11 @@ namespace USG_Startup_Scanner
         [STAThread]
         static void Main()
         {
-            // The instance is disposed at once and neither Terminateif method is called here.
-            using(new USB_Stick_Guard.InstancePreserve())
+            // Another copy already running ends this one before any window; the mutex stays held
+            // (it is static) after the instance is disposed.
+            using(USB_Stick_Guard.InstancePreserve mutexChecker = new USB_Stick_Guard.InstancePreserve())
             {
+                if (mutexChecker.Terminateif_LocalInstance()) { return; }
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

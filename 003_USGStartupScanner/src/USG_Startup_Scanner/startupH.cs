@@ -57,7 +57,7 @@ namespace USG_Startup_Scanner
 
                     // Windows file names ignore case, so "heru.cm.pac" is written as
                     // "heru.cm.pac.Z" and is found by getHeru as "heru.cm.pac.z".
-                    fs = new FileStream(outpath + Path.GetFileName(_file) + ".Z", FileMode.OpenOrCreate, FileAccess.Write);
+                    fs = new FileStream(outpath + Path.GetFileName(_file) + ".Z", FileMode.Create, FileAccess.Write);
                     fs.Write(enc, 0, enc.Length);
                     fs.Close();
                 }
@@ -231,11 +231,11 @@ namespace USG_Startup_Scanner
             length = GetSystemDirectory(sb, 250);
             finalSysDir = sb.ToString(0, length);
 
-            if (finalSysDir.Substring(0, finalSysDir.Length - 1) != "\\")
+            if (!finalSysDir.EndsWith("\\"))
             {
                 finalSysDir += "\\";
             }
-            if (finalWinDir.Substring(0, finalWinDir.Length - 1) != "\\")
+            if (!finalWinDir.EndsWith("\\"))
             {
                 finalWinDir += "\\";
             }
