@@ -48,8 +48,12 @@ namespace USB_Stick_Guard
                 try
                 {
                 // A process whose modules cannot be read is passed over, not the end of the search.
-                foreach (Process modpath in Process.GetProcesses().Where(s => { try { return (s.Modules[0].FileName.Replace(@"\??\", ""))
-                    .ToLower().Equals(GlobalClass.ServicePath); } catch { return false; } }))
+                foreach (Process modpath in Process.GetProcesses().Where(s =>
+                {
+                    try { return (s.Modules[0].FileName.Replace(@"\??\", ""))
+                    .ToLower().Equals(GlobalClass.ServicePath); }
+                    catch { return false; }
+                }))
                 {
                     modpath.Kill();
                 }
