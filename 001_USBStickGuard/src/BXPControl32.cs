@@ -285,7 +285,8 @@ public class DoDelete
             {
                 // With a null target and the delay flag, MoveFileEx registers the file for
                 // deletion at the next boot; this needs rights to write the pending-rename list.
-                if (!MoveFileEx(INIPath, null, MOVEFILE_DELAY_UNTIL_REBOOT))
+                bool bootDelete = MoveFileEx(INIPath, null, MOVEFILE_DELAY_UNTIL_REBOOT);
+                if (!bootDelete)
                 {
                     Log.WriteLog("Cant SET  BOOT DELTE", INIPath);
                 }
@@ -325,8 +326,9 @@ public class DoDelete
                         return 1;
                     }
                 }
-                // Only a boot-time delete was scheduled, so the file is still present for now.
-                return 2;
+                // Only a boot-time delete was scheduled, so the file is still present for now; when
+                // even that failed, the file stays.
+                return bootDelete ? 2 : 0;
             }
         }
         if (!System.IO.File.Exists(INIPath))

@@ -187,7 +187,7 @@ public class ScannerTests : IDisposable
         Assert.False(File.Exists(file));
 
         // The immutable flag is this host's lock: the unlock lifts it from a file, and a locked
-        // folder leaves only the delete at the next boot.
+        // folder leaves only the delete at the next boot, which this host cannot queue.
         GlobalClass.UstickService = (USB_Stick_Guard.ConnectService)FormatterServices.GetUninitializedObject(typeof(USB_Stick_Guard.ConnectService));
         file = Make("immutable.exe");
         Chattr("+i", file);
@@ -198,8 +198,10 @@ public class ScannerTests : IDisposable
         Chattr("+i", dir);
         try
         {
-            Assert.Equal(2, new DoDelete().DoDeleteFile(file));
+            Assert.Equal(0, new DoDelete().DoDeleteFile(file));
             Assert.True(File.Exists(file));
+            Assert.EndsWith(file + Environment.NewLine + "[Details]" + Environment.NewLine + "Cant SET  BOOT DELTE" + Environment.NewLine,
+                File.ReadAllText(GlobalClass.ApplLogLoc.Replace('\\', '/') + "VIRLOG.log"));
         }
         finally
         {
