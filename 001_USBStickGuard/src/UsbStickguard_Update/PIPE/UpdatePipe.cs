@@ -66,9 +66,9 @@ namespace UsbStickguard_Update.PIPE
                 }
                 // Only this exact text is answered. A different first message gets no reply, and
                 // the code goes straight on to read the second message.
-                if (received == "/APP VER : 1.2|Updater : 0.5|?UPDATER/2H/1B/QWA:http//amold//...//")
+                if (received == UpdateisValidRequest)
                 {
-                    this._newpipeServer.WritePipe("/APP VER  : 1.2|Updater : 0.5|?UPDATER/2C/1V/TQB:http//Ustik//001//");
+                    this._newpipeServer.WritePipe(UpdateisValidReplay);
                 }
                 received = "";
                 while (received == "")
@@ -77,7 +77,7 @@ namespace UsbStickguard_Update.PIPE
                 }
                 // The second message must match UpdateRequest exactly. Otherwise the exception
                 // makes Connect start the listener again.
-                if (received == "/APP VER : 1.2|Updater : 0.5|{R-U-12555-87Z55-ATQW-3014}|[0-78110-00331-741A0-R021]")
+                if (received == UpdateRequest)
                 {
                     this.SendUpdateResponse();
                 }
@@ -113,7 +113,7 @@ namespace UsbStickguard_Update.PIPE
                     GlobalClass.UstickService.SendPrivateMsg("A3B1C0Z2E4D@1@3N5EAB6WBRW!@@#$#$#%$^%&^*&()(├Tô☻q╚Ü█§{AEpeƒ≥£Æ)GLKLIRNKVMKKLELDKKDALLALKT½↕┤<1");
                 }
                 // Confirms to the updater only after the service messages have been sent.
-                this._newpipeServer.WritePipe("/APP VER  : 1.2|Updater : 0.5|{T-E-12555-87R55-QTQW-3B14}|[B-C8Q1A-7093A-Z41E0-30R1]");
+                this._newpipeServer.WritePipe(UpdatedReplay);
                 log.WriteLog("Update-Request-Received", "User-Accept");
                 // Keeps the message loop running for about a second before the app exits.
                 Wait(1);
@@ -123,7 +123,7 @@ namespace UsbStickguard_Update.PIPE
             else
             {
                 log.WriteLog("Update-Request-Received", "User-Deny");
-                this._newpipeServer.WritePipe("/APP VER  : 1.2|Updater : 0.5|{Q-E-12555-87X55-ETQW-A01C}|[T-78E1R-81351-B41C0-3R21]");
+                this._newpipeServer.WritePipe(UpdatedCancel);
                 // The old pipe is closed before a new listener tries to create the same pipe name.
                 this._newpipeServer.ClosePipe();
                 // A new thread is needed because the UpdatePipe constructor blocks until the next
