@@ -55,7 +55,7 @@ public class DoDelete
                 return 1;
             }
         }
-        catch (Exception excep)
+        catch (Exception)
         {
 
         }
@@ -281,7 +281,7 @@ public class DoDelete
                     return 1;
                 }
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 // With a null target and the delay flag, MoveFileEx registers the file for
                 // deletion at the next boot; this needs rights to write the pending-rename list.
@@ -384,7 +384,7 @@ public class IniFile
         // Values longer than 254 characters are cut off, since the buffer holds 255 including the
         // terminator; a missing key returns an empty string.
         StringBuilder temp = new StringBuilder(255);
-        int i = GetPrivateProfileString(Section, Key, "", temp, 255, path);
+        GetPrivateProfileString(Section, Key, "", temp, 255, path);
         return temp.ToString();
 
     }

@@ -287,10 +287,7 @@ namespace UsbStickguard_Update
                     try
                     {
 
-                        Process process = new Process();
-                        process.StartInfo.FileName = this.inst_exe;
-                        process.StartInfo.UseShellExecute = false;
-                        process = Process.Start(process.StartInfo.FileName);
+                        Process.Start(this.inst_exe);
                         this._close = true;
                          globalclass.Close();
 

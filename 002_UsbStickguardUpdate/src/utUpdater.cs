@@ -30,12 +30,7 @@ namespace UsbStickguard_Update
 
         public _updaterInfo getUpdaterInfo
         {
-            get {
-                if (updaterInfo == null)
-                    return null;
-                else
-                    return updaterInfo;
-            }
+            get { return updaterInfo; }
         }
 
 
@@ -46,9 +41,9 @@ namespace UsbStickguard_Update
             sb = new StringBuilder();
             using (var fs = File.OpenRead(fileName))
                 foreach (var b in md5Hasher.ComputeHash(fs))
-                    sb.Append(b.ToString("x2").ToLower());
+                    sb.Append(b.ToString("x2"));
 
-            return sb.ToString().ToLower();
+            return sb.ToString();
         }
 
         public bool isValidUpdaterHash(string _configfile)

@@ -59,13 +59,10 @@ namespace USB_Stick_Guard
                 }
                 }
                 catch { }
-                Process p = new Process();
-                p.StartInfo.FileName = GlobalClass.ServicePath;
-                p.StartInfo.UseShellExecute = false;
                 Thread.Sleep(200);
-                p = Process.Start(GlobalClass.ServicePath, "-uustk");
+                Process.Start(GlobalClass.ServicePath, "-uustk");
                 Thread.Sleep(100);
-                p = Process.Start(GlobalClass.ServicePath, "-iustk");
+                Process.Start(GlobalClass.ServicePath, "-iustk");
                 Thread.Sleep(100);
             }
             catch { }
@@ -116,10 +113,7 @@ namespace USB_Stick_Guard
                 {
                     try
                     {
-                        Process p = new Process();
-                        p.StartInfo.FileName = GlobalClass.ServicePath;
-                        p.StartInfo.UseShellExecute = false;
-                        p = Process.Start(GlobalClass.ServicePath, "-iustk");
+                        Process.Start(GlobalClass.ServicePath, "-iustk");
 
                     }
                     catch (Exception ex)

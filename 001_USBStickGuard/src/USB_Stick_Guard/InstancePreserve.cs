@@ -26,7 +26,7 @@ namespace USB_Stick_Guard
             {
                 // The name includes the culture display name, so copies running under different
                 // cultures get different names.
-                string uniqId = (Application.CompanyName + @"{" + Assembly.GetExecutingAssembly().ManifestModule.Name.ToString() + Application.ProductName + "." + Application.CurrentCulture.DisplayName + @"-UPIDRTQ-ACV-I2B}"); return uniqId;
+                return Application.CompanyName + @"{" + Assembly.GetExecutingAssembly().ManifestModule.Name + Application.ProductName + "." + Application.CurrentCulture.DisplayName + @"-UPIDRTQ-ACV-I2B}";
             }
 
             public bool Terminateif_LocalInstance()

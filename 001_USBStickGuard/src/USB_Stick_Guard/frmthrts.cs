@@ -217,7 +217,6 @@ namespace USB_Stick_Guard
         /// </summary>
         private void QUARDeletAll( bool movQuar = false)
         {
-            ListView.SelectedListViewItemCollection ALISt = lstvw1.SelectedItems;
             string Afname="";
             DoQuadrn _QUAD = new DoQuadrn();
             DoDelete MYDELETE = new DoDelete();

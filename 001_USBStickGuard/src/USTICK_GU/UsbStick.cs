@@ -288,16 +288,15 @@ namespace USTICK_GU
         {
             try
             {
-                string magok_0 = "autorun.inf";
                 // The attributes are cleared first because a read-only, hidden or system file can
                 // refuse the move.
                 File.SetAttributes(mdrvz00 + "autorun.inf", FileAttributes.Normal);
                 // File.Move throws if the target already exists, so a copy left by an earlier
                 // insert is removed first. File.Delete does not throw when the file is absent.
-                File.Delete(mdrvz00 + magok_0 + ".vir[USTK]");
+                File.Delete(mdrvz00 + "autorun.inf.vir[USTK]");
                 try
                 {
-                    File.Move(mdrvz00 + "autorun.inf", mdrvz00 + magok_0 + ".vir[USTK]");
+                    File.Move(mdrvz00 + "autorun.inf", mdrvz00 + "autorun.inf.vir[USTK]");
 
                     try
                     {
@@ -309,18 +308,18 @@ namespace USTICK_GU
                         magok_1.Delete();
 
                     }
-                    catch (Exception magok_4)
+                    catch (Exception)
                     {
 
                     }
-                    return mdrvz00 + magok_0 + ".vir[USTK]";
+                    return mdrvz00 + "autorun.inf.vir[USTK]";
                 }
-                catch (Exception magok_2)
+                catch (Exception)
                 {
 
                 }
             }
-            catch (Exception magok_3)
+            catch (Exception)
             {
 
             }
@@ -375,7 +374,7 @@ namespace USTICK_GU
                         return ;
                     }));
                     mthxx.Start();
-            }catch(Exception rr )
+            }catch(Exception)
             {
 
             }; 
@@ -390,14 +389,14 @@ namespace USTICK_GU
             // before the scan.
             string mdrvz00=doQuadrine(e.Drive);                                       
             string Zmdrvz00 = ustick_t.DoQuadrinScan(mdrvz00);   
-            ProcVirus(e.Drive.ToString(), mdrvz00, Zmdrvz00);
+            ProcVirus(e.Drive, mdrvz00, Zmdrvz00);
             string mdrv0 = e.Drive.ToLower();
              try
             {
             
                  Zmdrvz00 = Zmdrvz00.Replace("/", @"\");
                  mdrvz00 = mdrvz00.Replace("/", @"\");
-                } catch ( Exception rr) 
+                } catch (Exception) 
             {
         
              }
@@ -451,7 +450,7 @@ namespace USTICK_GU
                                         // Used space is total minus free, as a float so the ratio
                                         // keeps its fraction. For example, 1000 total with 250
                                         // free gives 750 used and (750 / 1000) * 100 = 75 percent.
-                                        msut = ((float)(prope_0.TotalSize - prope_0.TotalFreeSpace));
+                                        msut = prope_0.TotalSize - prope_0.TotalFreeSpace;
                                         mdrvzzzxv = "Free : " + Generalus.formatBytes(prope_0.TotalFreeSpace) + "/" + Generalus.formatBytes(prope_0.TotalSize);
 
                                         // Only an unidentified CD gets its label as the title and
@@ -473,7 +472,7 @@ namespace USTICK_GU
                                 {
                                     GlobalClass.RemTrmp(mdrv0);
                                 }
-                                catch (Exception tt)
+                                catch (Exception)
                                 {
 
                                     GlobalClass.CountAdz++;
@@ -560,7 +559,6 @@ namespace USTICK_GU
         private void UsbStick_Load(object sender, EventArgs e )
         {
 
-            string mDbLoc = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             Visible = false;
             GlobalClass.setGlobalEnviron();
             GlobalClass.CreateServiceLink();
@@ -617,7 +615,6 @@ namespace USTICK_GU
 
                             CreateScanr myScanner_exe = new CreateScanr("");
                              myScanner_exe.CreateUpdater();
-                             myScanner_exe = null;
 
                          })).Start();
                         // The thread is kept in GlobalClass so that Exit can interrupt and abort

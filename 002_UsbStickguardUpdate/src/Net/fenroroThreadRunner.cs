@@ -16,7 +16,7 @@ namespace UsbStickguard_Update.Net
                 // ThreadState is a flag set, so masks are tested; unstarted, stopped or aborted
                 // threads are never running.
                 if ((_newWebClientThread.ThreadState & (ThreadState.Unstarted | ThreadState.Stopped | ThreadState.Aborted)) != 0) return false;
-                if (_newWebClientThread.ThreadState==System.Threading.ThreadState.Running) return true;
+                if (_newWebClientThread.ThreadState==ThreadState.Running) return true;
                 // Other states, such as WaitSleepJoin, fall back to the flag set by StartThread.
                 return _isThreadRunning;
             }
@@ -52,6 +52,5 @@ namespace UsbStickguard_Update.Net
             // Set only after Start returns, so a failing Start leaves the flag false.
             _isThreadRunning = true;
         }
-        private String[] StartDownload_args=new string[3];
     }
 }

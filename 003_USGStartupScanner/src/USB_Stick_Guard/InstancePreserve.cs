@@ -22,8 +22,7 @@ namespace USB_Stick_Guard
         {
             // The culture name is part of the id, so instances running under different cultures do
             // not block each other.
-            string appUniqueId = Application.CompanyName + "{" + System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name.ToString() + Application.ProductName + "." + Application.CurrentCulture.DisplayName + "-UPIDRTQ-ACV-I2B}";
-            return appUniqueId;
+            return Application.CompanyName + "{" + System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.Name + Application.ProductName + "." + Application.CurrentCulture.DisplayName + "-UPIDRTQ-ACV-I2B}";
         }
 
 

@@ -306,7 +306,7 @@ namespace USG_Startup_Scanner
 
                 }
             }
-            catch (Exception W)
+            catch (Exception)
             {
 
             }
@@ -370,7 +370,7 @@ namespace USG_Startup_Scanner
 
                 }
             }
-            catch (Exception W)
+            catch (Exception)
             {
 
             }
