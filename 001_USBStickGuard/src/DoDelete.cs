@@ -19,8 +19,8 @@ public class DoDelete
 
     private bool UnlockEx(string path)
     {
-        UnlockLockInfo.Unlocker Unlocker = new UnlockLockInfo.Unlocker();
-        return Unlocker.UnLockingFile(path) || Unlock(path) == 1;
+        UnlockLockInfo.Unlocker unlocker = new UnlockLockInfo.Unlocker();
+        return unlocker.UnLockingFile(path) || Unlock(path) == 1;
     }
 
 
@@ -28,30 +28,30 @@ public class DoDelete
     /// The path is lower-cased once here so every comparison against lower-cased process image
     /// paths below matches regardless of how the caller cased it.
     /// </summary>
-    public int DoDeleteFile(string INIPath)
+    public int DoDeleteFile(string path)
     {
 
-        INIPath = INIPath.ToLower();
+        path = path.ToLower();
 
 
 
         // Every call is logged as a detection before any delete attempt, so the log records the
         // path even when all fallbacks fail.
         amLog Log = new amLog(GlobalClass.ApplLogLoc + "VIRLOG.log");
-        Log.WriteLog(INIPath, "Virus Detected");
+        Log.WriteLog(path, "Virus Detected");
 
         try
         {
-            if (System.IO.File.Exists(INIPath))
+            if (System.IO.File.Exists(path))
             {
                 // Read-only, hidden or system attributes make File.Delete throw, so they are
                 // cleared to Normal first.
-                System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
-                System.IO.File.Delete(INIPath);
+                System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
+                System.IO.File.Delete(path);
             }
-            if (!System.IO.File.Exists(INIPath))
+            if (!System.IO.File.Exists(path))
             {
-                if (System.IO.File.Exists(INIPath)) return 0;
+                if (System.IO.File.Exists(path)) return 0;
                 return 1;
             }
         }
@@ -62,45 +62,45 @@ public class DoDelete
 
         try
         {
-            string ModuleMain = "";
+            string imagePath = "";
             // Any process whose main image is the file, the file without ".vir", or the file with
             // ".vir" appended keeps that image open, so it is killed before the delete is retried.
-            System.Diagnostics.Process[] prswithmodule = System.Diagnostics.Process.GetProcesses();
-            foreach (System.Diagnostics.Process modpath in prswithmodule)
+            System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcesses();
+            foreach (System.Diagnostics.Process process in processes)
             {
                 try
                 {
                     // Reading Modules throws for processes this one cannot open, such as system or
                     // other-user processes; the inner catch skips those and moves on.
-                    ModuleMain = modpath.Modules[0].FileName;
+                    imagePath = process.Modules[0].FileName;
                     // Image paths can carry the NT "\??\" prefix, which is stripped so the path
                     // compares equal to a Win32 path.
-                    ModuleMain = ModuleMain.Replace(@"\??\", "");
-                    ModuleMain = ModuleMain.ToLower();
-                    if (ModuleMain.Equals(INIPath.Replace(".vir", "")))
+                    imagePath = imagePath.Replace(@"\??\", "");
+                    imagePath = imagePath.ToLower();
+                    if (imagePath.Equals(path.Replace(".vir", "")))
                     {
-                        modpath.Kill();
-                        if (System.IO.File.Exists(INIPath))
+                        process.Kill();
+                        if (System.IO.File.Exists(path))
                         {
-                            System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                            System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
                         }
                     }
 
-                    if (ModuleMain.Equals(INIPath))
+                    if (imagePath.Equals(path))
                     {
-                        modpath.Kill();
-                        if (System.IO.File.Exists(INIPath))
+                        process.Kill();
+                        if (System.IO.File.Exists(path))
                         {
-                            System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                            System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
                         }
                     }
 
-                    if (ModuleMain.Equals(INIPath + ".vir"))
+                    if (imagePath.Equals(path + ".vir"))
                     {
-                        modpath.Kill();
-                        if (System.IO.File.Exists(INIPath + ".vir"))
+                        process.Kill();
+                        if (System.IO.File.Exists(path + ".vir"))
                         {
-                            System.IO.File.SetAttributes(INIPath + ".vir", System.IO.FileAttributes.Normal);
+                            System.IO.File.SetAttributes(path + ".vir", System.IO.FileAttributes.Normal);
                         }
                     }
                 }
@@ -111,47 +111,47 @@ public class DoDelete
 
             // Both the ".vir" and the plain variant are removed, so a renamed copy of the same
             // file is not left behind.
-            if (System.IO.File.Exists(INIPath + ".vir"))
+            if (System.IO.File.Exists(path + ".vir"))
             {
-                System.IO.File.Delete(INIPath + ".vir");
+                System.IO.File.Delete(path + ".vir");
             }
-            if (System.IO.File.Exists(INIPath))
+            if (System.IO.File.Exists(path))
             {
-                System.IO.File.Delete(INIPath);
+                System.IO.File.Delete(path);
             }
-                  if (System.IO.File.Exists(INIPath.Replace(".vir", "")))
+                  if (System.IO.File.Exists(path.Replace(".vir", "")))
             {
-                System.IO.File.SetAttributes(INIPath.Replace(".vir", ""), System.IO.FileAttributes.Normal);
+                System.IO.File.SetAttributes(path.Replace(".vir", ""), System.IO.FileAttributes.Normal);
 
-                System.IO.File.SetAttributes(INIPath.Replace(".vir", ""), System.IO.FileAttributes.Normal);
+                System.IO.File.SetAttributes(path.Replace(".vir", ""), System.IO.FileAttributes.Normal);
             }
-            if (System.IO.File.Exists(INIPath.Replace(".vir", "")))
+            if (System.IO.File.Exists(path.Replace(".vir", "")))
             {
-                System.IO.File.Delete(INIPath.Replace(".vir", ""));
+                System.IO.File.Delete(path.Replace(".vir", ""));
             }
         }
         catch
         {
-            if (!System.IO.File.Exists(INIPath))
+            if (!System.IO.File.Exists(path))
             {
-                if (System.IO.File.Exists(INIPath)) return 0;
+                if (System.IO.File.Exists(path)) return 0;
                 return 1;
             }
         }
         try
         {
 
-            if (System.IO.File.Exists(INIPath))
+            if (System.IO.File.Exists(path))
             {
-                System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
             }
-            if (System.IO.File.Exists(INIPath))
+            if (System.IO.File.Exists(path))
             {
-                System.IO.File.Delete(INIPath);
+                System.IO.File.Delete(path);
             }
-            if (!System.IO.File.Exists(INIPath))
+            if (!System.IO.File.Exists(path))
             {
-                if (System.IO.File.Exists(INIPath)) return 0;
+                if (System.IO.File.Exists(path)) return 0;
                 return 1;
             }
         }
@@ -165,13 +165,13 @@ public class DoDelete
             }
             if (GlobalClass.UstickService != null)
             {
-                if (System.IO.File.Exists(INIPath)) GlobalClass.UstickService.Delete(INIPath);
+                if (System.IO.File.Exists(path)) GlobalClass.UstickService.Delete(path);
                 // The service deletes asynchronously over the pipe, so the thread waits 100 ms
                 // before checking whether the file is gone.
                 System.Threading.Thread.CurrentThread.Join(100);
-                if (!System.IO.File.Exists(INIPath))
+                if (!System.IO.File.Exists(path))
                 {
-                    if (System.IO.File.Exists(INIPath)) return 0;
+                    if (System.IO.File.Exists(path)) return 0;
                     return 1;
                 }
             }
@@ -182,10 +182,10 @@ public class DoDelete
         try
         {
             // A file still there is deleted once more, so a lock throws into the unlock path below.
-            if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
-            if (!System.IO.File.Exists(INIPath))
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+            if (!System.IO.File.Exists(path))
             {
-                if (System.IO.File.Exists(INIPath)) return 0;
+                if (System.IO.File.Exists(path)) return 0;
                 return 1;
             }
         }
@@ -201,11 +201,11 @@ public class DoDelete
                 }
                 if (GlobalClass.UstickService != null)
                 {
-                    GlobalClass.UstickService.Delete(INIPath);
+                    GlobalClass.UstickService.Delete(path);
                     System.Threading.Thread.CurrentThread.Join(100);
-                    if (!System.IO.File.Exists(INIPath))
+                    if (!System.IO.File.Exists(path))
                     {
-                        if (System.IO.File.Exists(INIPath)) return 0;
+                        if (System.IO.File.Exists(path)) return 0;
                         return 1;
                     }
                 }
@@ -214,18 +214,18 @@ public class DoDelete
 
             // Handle-based unlock is tried first, then the native library; either one succeeding
             // is enough to go on.
-            if (UnlockEx(INIPath))
+            if (UnlockEx(path))
             {
-                if (!islocked(INIPath))
+                if (!islocked(path))
                 {
                     try
                     {
                         try
                         {
-                            if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
-                            if (!System.IO.File.Exists(INIPath))
+                            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+                            if (!System.IO.File.Exists(path))
                             {
-                                if (System.IO.File.Exists(INIPath)) return 0;
+                                if (System.IO.File.Exists(path)) return 0;
                                 return 1;
                             }
                         }
@@ -237,11 +237,11 @@ public class DoDelete
                             }
                             if (GlobalClass.UstickService != null)
                             {
-                                GlobalClass.UstickService.Delete(INIPath);
+                                GlobalClass.UstickService.Delete(path);
                                 System.Threading.Thread.CurrentThread.Join(100);
-                                if (!System.IO.File.Exists(INIPath))
+                                if (!System.IO.File.Exists(path))
                                 {
-                                    if (System.IO.File.Exists(INIPath)) return 0;
+                                    if (System.IO.File.Exists(path)) return 0;
                                     return 1;
                                 }
                             }
@@ -249,19 +249,19 @@ public class DoDelete
                         }
                         catch (Exception) { }
 
-                        UnlockEx(INIPath);
-                        if (System.IO.File.Exists(INIPath))
+                        UnlockEx(path);
+                        if (System.IO.File.Exists(path))
                         {
                             // A file that cannot be deleted can often still be renamed; moving it
                             // to ".BXTEMP" frees the original name even if the delete of the
                             // renamed copy then fails.
-                            System.IO.File.Move(INIPath, INIPath + ".BXTEMP");
+                            System.IO.File.Move(path, path + ".BXTEMP");
                         }
-                        System.IO.File.Delete(INIPath + ".BXTEMP");
-                        Log.WriteLog(@"Deleted", INIPath);
-                        if (!System.IO.File.Exists(INIPath))
+                        System.IO.File.Delete(path + ".BXTEMP");
+                        Log.WriteLog(@"Deleted", path);
+                        if (!System.IO.File.Exists(path))
                         {
-                            if (System.IO.File.Exists(INIPath)) return 0;
+                            if (System.IO.File.Exists(path)) return 0;
                             return 1;
                         }
                     }
@@ -274,10 +274,10 @@ public class DoDelete
             try
             {
                 // The last delete; when it throws, only a delete at the next boot is left.
-                if (System.IO.File.Exists(INIPath)) System.IO.File.Delete(INIPath);
-                if (!System.IO.File.Exists(INIPath))
+                if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
+                if (!System.IO.File.Exists(path))
                 {
-                    if (System.IO.File.Exists(INIPath)) return 0;
+                    if (System.IO.File.Exists(path)) return 0;
                     return 1;
                 }
             }
@@ -285,18 +285,18 @@ public class DoDelete
             {
                 // With a null target and the delay flag, MoveFileEx registers the file for
                 // deletion at the next boot; this needs rights to write the pending-rename list.
-                bool bootDelete = MoveFileEx(INIPath, null, MOVEFILE_DELAY_UNTIL_REBOOT);
+                bool bootDelete = MoveFileEx(path, null, MOVEFILE_DELAY_UNTIL_REBOOT);
                 if (!bootDelete)
                 {
-                    Log.WriteLog("Cant SET  BOOT DELTE", INIPath);
+                    Log.WriteLog("Cant SET  BOOT DELTE", path);
                 }
                 Log.CloseamLog();
                 try
                 {
-                    System.IO.File.GetAttributes(INIPath);
-                    if (System.IO.File.Exists(INIPath))
+                    System.IO.File.GetAttributes(path);
+                    if (System.IO.File.Exists(path))
                     {
-                        System.IO.File.SetAttributes(INIPath, System.IO.FileAttributes.Normal);
+                        System.IO.File.SetAttributes(path, System.IO.FileAttributes.Normal);
                     }
                 }
                 catch (UnauthorizedAccessException)
@@ -308,11 +308,11 @@ public class DoDelete
                     }
                     if (GlobalClass.UstickService != null)
                     {
-                        GlobalClass.UstickService.Delete(INIPath);
+                        GlobalClass.UstickService.Delete(path);
                         System.Threading.Thread.CurrentThread.Join(100);
-                        if (!System.IO.File.Exists(INIPath))
+                        if (!System.IO.File.Exists(path))
                         {
-                            if (System.IO.File.Exists(INIPath)) return 0;
+                            if (System.IO.File.Exists(path)) return 0;
                             return 1;
                         }
                     }
@@ -320,9 +320,9 @@ public class DoDelete
                 }
                 catch
                 {
-                    if (!System.IO.File.Exists(INIPath))
+                    if (!System.IO.File.Exists(path))
                     {
-                        if (System.IO.File.Exists(INIPath)) return 0;
+                        if (System.IO.File.Exists(path)) return 0;
                         return 1;
                     }
                 }
@@ -331,7 +331,7 @@ public class DoDelete
                 return bootDelete ? 2 : 0;
             }
         }
-        if (!System.IO.File.Exists(INIPath))
+        if (!System.IO.File.Exists(path))
         {
             return 1;
         }
@@ -342,11 +342,11 @@ public class DoDelete
     /// The file counts as locked when it cannot be opened for read and write with no sharing; any
     /// failure, including a missing file, returns true.
     /// </summary>
-    bool islocked(string GetLockFilename)
+    bool islocked(string fileName)
     {
         try
         {
-            System.IO.FileStream stream = System.IO.File.Open(GetLockFilename, System.IO.FileMode.Open,
+            System.IO.FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Open,
                 System.IO.FileAccess.ReadWrite, System.IO.FileShare.None);
 
             stream.Close();
