@@ -51,24 +51,24 @@ static internal class GlobalClass
     /// Keeps a set of lower-cased strings. Returns false on a duplicate and true when the string is
     /// added.
     /// </summary>
-    public static bool AddTrmp(string mzdrv1)
+    public static bool AddTrmp(string drive)
     {
-        string mzdrv = mzdrv1.ToLower();
+        string key = drive.ToLower();
 
         // When the count reaches zero, the array is recreated so it holds exactly the new element.
         if (xCount <= 0)
         {
             Xelements = new string[1];
-            Xelements[xCount] = mzdrv;
+            Xelements[xCount] = key;
             xCount = xCount + 1;
             return true;
         }
         else
         {
-            if (!(Xelements.Contains(mzdrv)))
+            if (!(Xelements.Contains(key)))
             {
                 System.Array.Resize(ref Xelements, xCount + 1);
-                Xelements[xCount] = mzdrv;
+                Xelements[xCount] = key;
                 xCount = xCount + 1;
                 return true;
             }
@@ -85,11 +85,11 @@ static internal class GlobalClass
     /// <summary>
     /// Matching is on the lower-cased value, the same as in AddTrmp.
     /// </summary>
-    public static bool RemTrmp(string mzdrv1)
+    public static bool RemTrmp(string drive)
     {
-        string mzdrv = mzdrv1.ToLower();
+        string key = drive.ToLower();
 
-        int i = Array.IndexOf(Xelements, mzdrv);
+        int i = Array.IndexOf(Xelements, key);
 
         if (i>=0)
         {
@@ -157,9 +157,9 @@ static internal class GlobalClass
     /// <summary>
     /// True while the drive, lower-cased, is in the AddTrmp list.
     /// </summary>
-    public static bool isInArray(string mzdrv1)
+    public static bool isInArray(string drive)
     {
-        return Xelements.Contains(mzdrv1.ToLower());
+        return Xelements.Contains(drive.ToLower());
     }
 
     /// <summary>
@@ -173,18 +173,18 @@ static internal class GlobalClass
     }
 
     /// <summary>
-    /// Adds a row to the shared threats window for each non-empty path (Zmdrvz00 resolved against
+    /// Adds a row to the shared threats window for each non-empty path (target resolved against
     /// the drive when relative), leaving out the names in ExceptionList, and raises the window
     /// unless bSilent.
     /// </summary>
-    public static void ProcVirus(string mdrv, string mdrvz00, string Zmdrvz00, string ThreadA, string ThreadB, string Risk, string Status = "Not Blocked", Color? ANewcol = null, bool bSilent = false)
+    public static void ProcVirus(string drive, string file, string target, string fileThreat, string targetThreat, string Risk, string Status = "Not Blocked", Color? ANewcol = null, bool bSilent = false)
     {
-        if (Zmdrvz00 != "" && !Path.IsPathRooted(Zmdrvz00) && !(Zmdrvz00.Length > 1 && Zmdrvz00[1] == ':'))
+        if (target != "" && !Path.IsPathRooted(target) && !(target.Length > 1 && target[1] == ':'))
         {
-            Zmdrvz00 = mdrv + Zmdrvz00;
+            target = drive + target;
         }
-        string[] files = { mdrvz00, Zmdrvz00 };
-        string[] threats = { ThreadA, ThreadB };
+        string[] files = { file, target };
+        string[] threats = { fileThreat, targetThreat };
         for (int i = 0; i < files.Length; i++)
         {
             if (files[i] == "" || ExceptionList.Contains(Path.GetFileName(files[i].Replace('\\', '/')).ToLower()))

@@ -17,7 +17,7 @@ namespace USB_Stick_Guard
           /// Close() go through. ADD resets it to -1, so each new threat re-arms the guard.
           /// </summary>
           int doclose = -1;
-        delegate void delegateADD(string mdrvz00, string Zmdrvz00, string ThreadR, string BlCR, string orgStr, Color ANewcol);
+        delegate void delegateADD(string name, string threat, string risk, string status, string path, Color color);
         delegate Int32 delegateClose();
 
           public frmthrts()
@@ -153,15 +153,15 @@ namespace USB_Stick_Guard
             }
         }
         /// <summary>
-        /// Rows are keyed by mdrvz00, so a repeated name adds nothing and only refreshes the count
+        /// Rows are keyed by name, so a repeated name adds nothing and only refreshes the count
         /// and brings the window forward. The call is marshalled to the UI thread when needed.
         /// </summary>
-        public void ADD(string mdrvz00, string Zmdrvz00, string ThreadR, string BlCR, string orgStr , Color ANewcol)
+        public void ADD(string name, string threat, string risk, string status, string path , Color color)
         {
             if (this.InvokeRequired)
             {
                 delegateADD d = new  delegateADD(ADD);
-                this.Invoke(d, new object[] { mdrvz00, Zmdrvz00, ThreadR, BlCR, orgStr , ANewcol});
+                this.Invoke(d, new object[] { name, threat, risk, status, path , color});
          
                 return;
             }
@@ -169,21 +169,21 @@ namespace USB_Stick_Guard
             try
             {
                 doclose = -1;
-                if (!lstvw1.Items.ContainsKey(mdrvz00))
+                if (!lstvw1.Items.ContainsKey(name))
                 {
-                    ListViewItem list = lstvw1.Items.Add(mdrvz00, mdrvz00, "A");
+                    ListViewItem list = lstvw1.Items.Add(name, name, "A");
                     // The count already includes the new row, so the first row is White, the
                     // second Moccasin, and so on.
                     list.BackColor = (lstvw1.Items.Count % 2 == 0) ? Color.Moccasin : Color.White;
                
-                    list.ForeColor = ANewcol;
+                    list.ForeColor = color;
                     list.Checked = true;
-                    list.SubItems.Add(Zmdrvz00);
-                    list.SubItems.Add(ThreadR);
-                    list.SubItems.Add(BlCR);
+                    list.SubItems.Add(threat);
+                    list.SubItems.Add(risk);
+                    list.SubItems.Add(status);
                     // Tag holds the path used for file operations. When it is empty, the row text
                     // is used instead.
-                    list.Tag = orgStr;
+                    list.Tag = path;
                 }
                 lbl2.Text = lstvw1.Items.Count.ToString();
                 SetTopWindow();      
@@ -217,9 +217,9 @@ namespace USB_Stick_Guard
         /// </summary>
         private void QUARDeletAll( bool movQuar = false)
         {
-            string Afname="";
-            DoQuadrn _QUAD = new DoQuadrn();
-            DoDelete MYDELETE = new DoDelete();
+            string fileName="";
+            DoQuadrn quarantine = new DoQuadrn();
+            DoDelete deleter = new DoDelete();
       
             foreach (ListViewItem li in lstvw1.CheckedItems)
             {
@@ -227,11 +227,11 @@ namespace USB_Stick_Guard
       
                 if (li.Tag.ToString() != "")
        
-                    Afname = li.Tag.ToString();
+                    fileName = li.Tag.ToString();
                 else
-                    Afname = li.SubItems[0].Text;
+                    fileName = li.SubItems[0].Text;
 
-                if (File.Exists(Afname)==false )
+                if (File.Exists(fileName)==false )
                 {
      
    
@@ -240,9 +240,9 @@ namespace USB_Stick_Guard
                 }
                 if (movQuar==true)
                 {
-                    _QUAD = new DoQuadrn(_QUAD.CreateRandomFiles(GlobalClass.ApplQuardLoctn,
-                        Afname));
-                    if (_QUAD.DoQuadrnFileCreate(Afname, "") == true)
+                    quarantine = new DoQuadrn(quarantine.CreateRandomFiles(GlobalClass.ApplQuardLoctn,
+                        fileName));
+                    if (quarantine.DoQuadrnFileCreate(fileName, "") == true)
                     {
                         li.Remove();
                         continue;
@@ -255,11 +255,11 @@ namespace USB_Stick_Guard
                     }
                 }
                     Thread.Sleep(0);
-                    Int32 Ad = MYDELETE.DoDeleteFile(Afname);
+                    Int32 result = deleter.DoDeleteFile(fileName);
    
                     // 1 means deleted, 2 means deletion is scheduled for reboot, and 0 means
                     // deletion failed, leaving the row with its status.
-                    switch (Ad)
+                    switch (result)
                     {
 
                         case 0:
@@ -339,17 +339,17 @@ namespace USB_Stick_Guard
 
             try
             {
-                string Afname;
+                string fileName;
                 // Drops every row whose file has disappeared, checked or not.
                 foreach (ListViewItem li in lstvw1.Items)
                 {
                     if (li.Tag.ToString() != "")
 
-                        Afname = li.Tag.ToString();
+                        fileName = li.Tag.ToString();
                     else
-                        Afname = li.SubItems[0].Text;
+                        fileName = li.SubItems[0].Text;
 
-                    if (File.Exists(Afname) == false)
+                    if (File.Exists(fileName) == false)
                     {
                         li.Remove();
                      }
@@ -399,16 +399,16 @@ namespace USB_Stick_Guard
             QUARDeletAll(true);
             try
             {
-                string Afname;
+                string fileName;
                 foreach (ListViewItem li in lstvw1.Items)
                 {
                     if (li.Tag.ToString()!="")
        
-                        Afname = li.Tag.ToString();
+                        fileName = li.Tag.ToString();
                     else
-                          Afname = li.SubItems[0].Text;
+                          fileName = li.SubItems[0].Text;
 
-                    if (File.Exists(Afname) == false)
+                    if (File.Exists(fileName) == false)
                     {
                         li.Remove();
                     }

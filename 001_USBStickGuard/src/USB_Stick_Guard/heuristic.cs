@@ -33,39 +33,39 @@ namespace USB_Stick_Guard
 
             foreach (DriveInfo drv in DriveInfo.GetDrives())
             {
-                string mdrv = drv.RootDirectory.ToString();
-                string mdrvz00 = "";
+                string root = drv.RootDirectory.ToString();
+                string targetSignature = "";
                 // The autorun target is computed before the CD-ROM check, so optical drives are
                 // also read but never acted on.
-                string Zmdrvz00 = ResolveOnDrive(mdrv, ustick_t.DoQuadrinScan(mdrv + "autorun.inf").Replace(@"/", @"\"));
+                string target = ResolveOnDrive(root, ustick_t.DoQuadrinScan(root + "autorun.inf").Replace(@"/", @"\"));
                 if (drv.DriveType != DriveType.CDRom)
                 {
 
-                    if (File.Exists(mdrv + "autorun.inf"))
+                    if (File.Exists(root + "autorun.inf"))
                     {
-                        ProcVirus(mdrv, "", mdrv + "autorun.inf");
+                        ProcVirus(root, "", root + "autorun.inf");
                     }
-                    if (!Zmdrvz00.Equals(""))
+                    if (!target.Equals(""))
                     {
-                        ProcVirus(mdrv, "", Zmdrvz00);
-                        mdrvz00 = newScanner.getfileSig(Zmdrvz00);
-                        foreach (Process modpath in Process.GetProcesses())
+                        ProcVirus(root, "", target);
+                        targetSignature = newScanner.getfileSig(target);
+                        foreach (Process process in Process.GetProcesses())
                         {
                             try
                             {
-                                string ModuleMain = modpath.Modules[0].FileName;
-                                ModuleMain = ModuleMain.Replace(@"\??\", "");
-                                if (File.Exists(ModuleMain))
+                                string imagePath = process.Modules[0].FileName;
+                                imagePath = imagePath.Replace(@"\??\", "");
+                                if (File.Exists(imagePath))
                                 {
 
 
                                     // Processes are matched by file signature rather than by path,
                                     // so copies of the target run from other places are caught
                                     // too.
-                                    if (newScanner.getfileSig(ModuleMain) == mdrvz00)
+                                    if (newScanner.getfileSig(imagePath) == targetSignature)
                                     {
-                                        ProcVirus(mdrv, "", ModuleMain);
-                                        modpath.Kill();
+                                        ProcVirus(root, "", imagePath);
+                                        process.Kill();
                                     }
                                 }
                             }
@@ -90,12 +90,12 @@ namespace USB_Stick_Guard
         /// strictly inside that root; ".." escapes, other drives and the root itself give an empty
         /// string.
         /// </summary>
-        private static string ResolveOnDrive(string mdrv, string entry)
+        private static string ResolveOnDrive(string drive, string entry)
         {
             if (string.IsNullOrEmpty(entry)) return "";
             try
             {
-                string root = Path.GetFullPath(mdrv);
+                string root = Path.GetFullPath(drive);
                 if (!root.EndsWith(@"\") && !root.EndsWith("/")) root += Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(Path.Combine(root, entry));
                 if (full.StartsWith(root, StringComparison.OrdinalIgnoreCase) && full.Length > root.Length)
@@ -109,19 +109,19 @@ namespace USB_Stick_Guard
             return "";
         }
 
-        private void ProcVirus(string mdrv, string mdrvz00, string Zmdrvz00)
+        private void ProcVirus(string drive, string file, string target)
         {
             // The reporting call is skipped only when both paths are empty; the quarantine scan
             // thread starts either way.
-            if (mdrvz00 != "" || Zmdrvz00 != "")
+            if (file != "" || target != "")
             {
-                GlobalClass.ProcVirus(mdrv, mdrvz00, Zmdrvz00, "Autorun (Heuristic)", "Autorun (Heuristic)", "High");
+                GlobalClass.ProcVirus(drive, file, target, "Autorun (Heuristic)", "Autorun (Heuristic)", "High");
             }
 
             Thread NewThread;
 
             NewThread = new Thread(() =>
-                  ustick_t.DoMACQuadrinScan(mdrv, !(mdrvz00 == "") && (Zmdrvz00 == ""), false)
+                  ustick_t.DoMACQuadrinScan(drive, !(file == "") && (target == ""), false)
 
                   )
             { Name = "GUIThread_ProcVir" };

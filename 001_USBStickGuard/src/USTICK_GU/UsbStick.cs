@@ -281,38 +281,38 @@ namespace USTICK_GU
         /// <summary>
         /// Moves "autorun.inf" at the drive root to "autorun.inf.vir[USTK]" and returns the new
         /// path. It returns "" on any failure, including when no autorun.inf exists, because
-        /// SetAttributes then throws. mdrvz00 must end with a separator, for example "E:\", since
+        /// SetAttributes then throws. drive must end with a separator, for example "E:\", since
         /// names are joined by plain concatenation.
         /// </summary>
-        private string doQuadrine(string mdrvz00 )
+        private string doQuadrine(string drive )
         {
             try
             {
                 // The attributes are cleared first because a read-only, hidden or system file can
                 // refuse the move.
-                File.SetAttributes(mdrvz00 + "autorun.inf", FileAttributes.Normal);
+                File.SetAttributes(drive + "autorun.inf", FileAttributes.Normal);
                 // File.Move throws if the target already exists, so a copy left by an earlier
                 // insert is removed first. File.Delete does not throw when the file is absent.
-                File.Delete(mdrvz00 + "autorun.inf.vir[USTK]");
+                File.Delete(drive + "autorun.inf.vir[USTK]");
                 try
                 {
-                    File.Move(mdrvz00 + "autorun.inf", mdrvz00 + "autorun.inf.vir[USTK]");
+                    File.Move(drive + "autorun.inf", drive + "autorun.inf.vir[USTK]");
 
                     try
                     {
                         // Creates a directory under the same name with Hidden and System
                         // attributes, then deletes it. Any failure here is ignored and still
                         // counts as a successful rename.
-                        DirectoryInfo magok_1 = Directory.CreateDirectory(mdrvz00 + "autorun.inf");
-                        magok_1.Attributes = FileAttributes.Hidden | FileAttributes.System;
-                        magok_1.Delete();
+                        DirectoryInfo folder = Directory.CreateDirectory(drive + "autorun.inf");
+                        folder.Attributes = FileAttributes.Hidden | FileAttributes.System;
+                        folder.Delete();
 
                     }
                     catch (Exception)
                     {
 
                     }
-                    return mdrvz00 + "autorun.inf.vir[USTK]";
+                    return drive + "autorun.inf.vir[USTK]";
                 }
                 catch (Exception)
                 {
@@ -331,14 +331,14 @@ namespace USTICK_GU
         /// Reports an autorun threat when either path is non-empty. The background scan always
         /// runs. Its flag is true only when the rename succeeded and the scan result is empty.
         /// </summary>
-        private void ProcVirus(string mdrv, string mdrvz00  , string Zmdrvz00 )
+        private void ProcVirus(string drive, string renamedAutorun  , string autorunTarget )
         {
 
             
-            if((mdrvz00 != "" | Zmdrvz00 != "") ) 
+            if((renamedAutorun != "" | autorunTarget != "") ) 
             {
 
-                GlobalClass.ProcVirus(mdrv , mdrvz00 , Zmdrvz00, "Autorun", "Autorun Launch", "High", "Blocked", null, false);
+                GlobalClass.ProcVirus(drive , renamedAutorun , autorunTarget, "Autorun", "Autorun Launch", "High", "Blocked", null, false);
                  
             }
          
@@ -348,7 +348,7 @@ namespace USTICK_GU
             new Thread(new ThreadStart(() =>
             {
 
-                ustick_t.DoMACQuadrinScan(mdrv, (mdrvz00 != "" & Zmdrvz00 == ""), false);
+                ustick_t.DoMACQuadrinScan(drive, (renamedAutorun != "" & autorunTarget == ""), false);
                
                 return;
             })) { Name = "ProcThread_ProVir" }.Start();
@@ -368,12 +368,12 @@ namespace USTICK_GU
                 return;
 
             try{ 
-            Thread mthxx = new Thread(new ThreadStart(() =>
+            Thread arrivalThread = new Thread(new ThreadStart(() =>
                     {
                         OnDriveArrivedThread(sender , e ); 
                         return ;
                     }));
-                    mthxx.Start();
+                    arrivalThread.Start();
             }catch(Exception)
             {
 
@@ -387,15 +387,15 @@ namespace USTICK_GU
             // Renames autorun.inf on the drive root and gets back the renamed path, or "" if
             // nothing was renamed. The scan result depends on that path, so the rename must run
             // before the scan.
-            string mdrvz00=doQuadrine(e.Drive);                                       
-            string Zmdrvz00 = ustick_t.DoQuadrinScan(mdrvz00);   
-            ProcVirus(e.Drive, mdrvz00, Zmdrvz00);
-            string mdrv0 = e.Drive.ToLower();
+            string renamedAutorun=doQuadrine(e.Drive);                                       
+            string autorunTarget = ustick_t.DoQuadrinScan(renamedAutorun);   
+            ProcVirus(e.Drive, renamedAutorun, autorunTarget);
+            string drive = e.Drive.ToLower();
              try
             {
             
-                 Zmdrvz00 = Zmdrvz00.Replace("/", @"\");
-                 mdrvz00 = mdrvz00.Replace("/", @"\");
+                 autorunTarget = autorunTarget.Replace("/", @"\");
+                 renamedAutorun = renamedAutorun.Replace("/", @"\");
                 } catch (Exception) 
             {
         
@@ -409,83 +409,83 @@ namespace USTICK_GU
                 // Vendor and product IDs are joined into one display name. If both are blank it
                 // falls back to "[UD-Media]", and a CD drive may later replace that with its
                 // volume label.
-                string mHdSg = HDSerialNumber.GetSerialNumber(e.Drive, HDSerialNumber.OffsetType.VendorIdOffset, 0);
-                mHdSg += HDSerialNumber.GetSerialNumber(e.Drive, HDSerialNumber.OffsetType.ProductIdOffset, 0);
-                mHdSg = mHdSg.Trim();
+                string mediaName = HDSerialNumber.GetSerialNumber(e.Drive, HDSerialNumber.OffsetType.VendorIdOffset, 0);
+                mediaName += HDSerialNumber.GetSerialNumber(e.Drive, HDSerialNumber.OffsetType.ProductIdOffset, 0);
+                mediaName = mediaName.Trim();
                 
-                if (mHdSg.Length == 0)
-                    mHdSg = "[UD-Media]";
+                if (mediaName.Length == 0)
+                    mediaName = "[UD-Media]";
                     m_top_static = 0;
                     // Takes a snapshot of the popup count before this popup increments it. The
                     // popup uses that number as its vertical slot, so popups shown together stack
                     // instead of overlapping.
                     m_top_static = GlobalClass.CountAdz;
-             string drivesDetected_0="";
+             string driveState="";
              
-                string msizefree = "";
-                 DriveInfo prope_0 ;
-                    float msut;
-                    string mdrvzzzxv;
-                    Createpopup.Frmpopup mF_Popup;
-                    Createpopup.Frmpopup ff;
+                string volumeLabel = "";
+                 DriveInfo driveInfo ;
+                    float usedSpace;
+                    string sizeText;
+                    Createpopup.Frmpopup popup;
+                    Createpopup.Frmpopup errorPopup;
                                 try
                                 {
-                                  prope_0 = new DriveInfo(e.Drive);
+                                  driveInfo = new DriveInfo(e.Drive);
 
-                                  drivesDetected_0 = prope_0.DriveType.ToString() + " drive ; " + (!prope_0.IsReady ? "Not Ready" : "Ready");
+                                  driveState = driveInfo.DriveType.ToString() + " drive ; " + (!driveInfo.IsReady ? "Not Ready" : "Ready");
 
                                   // innerException is only used to skip drive types turned off in
                                   // settings. Its handler removes the drive again with RemTrmp and
                                   // shows no popup.
-                                  if (mUSBSeting_Static._Static._DriveTypeCDRom == false && prope_0.DriveType == DriveType.CDRom)
+                                  if (mUSBSeting_Static._Static._DriveTypeCDRom == false && driveInfo.DriveType == DriveType.CDRom)
                                         throw new innerException();
 
-                                  if (mUSBSeting_Static._Static._DriveTypeUSB == false && prope_0.DriveType == DriveType.Removable)
+                                  if (mUSBSeting_Static._Static._DriveTypeUSB == false && driveInfo.DriveType == DriveType.Removable)
                                         throw new innerException();
                                         
 
-                                       float mmffreex2 = 0;
+                                       float usedPercent = 0;
 
-                                        msizefree = prope_0.VolumeLabel;
+                                        volumeLabel = driveInfo.VolumeLabel;
                                         // Used space is total minus free, as a float so the ratio
                                         // keeps its fraction. For example, 1000 total with 250
                                         // free gives 750 used and (750 / 1000) * 100 = 75 percent.
-                                        msut = prope_0.TotalSize - prope_0.TotalFreeSpace;
-                                        mdrvzzzxv = "Free : " + Generalus.formatBytes(prope_0.TotalFreeSpace) + "/" + Generalus.formatBytes(prope_0.TotalSize);
+                                        usedSpace = driveInfo.TotalSize - driveInfo.TotalFreeSpace;
+                                        sizeText = "Free : " + Generalus.formatBytes(driveInfo.TotalFreeSpace) + "/" + Generalus.formatBytes(driveInfo.TotalSize);
 
                                         // Only an unidentified CD gets its label as the title and
                                         // shows total size rather than free space.
-                                        if (mHdSg == "[UD-Media]" && (prope_0.DriveType == DriveType.CDRom && mUSBSeting_Static.DriveTypeCDRom == true))
+                                        if (mediaName == "[UD-Media]" && (driveInfo.DriveType == DriveType.CDRom && mUSBSeting_Static.DriveTypeCDRom == true))
                                         {
-                                         mHdSg = prope_0.VolumeLabel;
-                                         mdrvzzzxv = "Total Used : " + Generalus.formatBytes(prope_0.TotalSize);
+                                         mediaName = driveInfo.VolumeLabel;
+                                         sizeText = "Total Used : " + Generalus.formatBytes(driveInfo.TotalSize);
                                         }
-                                         mmffreex2 = (msut / prope_0.TotalSize) * 100;
+                                         usedPercent = (usedSpace / driveInfo.TotalSize) * 100;
                                         GlobalClass.CountAdz++;
-                                        mF_Popup = new Createpopup.Frmpopup(e.Drive.ToUpper(), mHdSg, mdrvzzzxv, (int)mmffreex2, msizefree);
-                                        mF_Popup.IsetBounds = true;
-                                        mF_Popup.ABoundTopNum = m_top_static;
+                                        popup = new Createpopup.Frmpopup(e.Drive.ToUpper(), mediaName, sizeText, (int)usedPercent, volumeLabel);
+                                        popup.IsetBounds = true;
+                                        popup.ABoundTopNum = m_top_static;
 
-                                        mF_Popup.Visible = true;
+                                        popup.Visible = true;
                                    }
                                 catch (innerException)
                                 {
-                                    GlobalClass.RemTrmp(mdrv0);
+                                    GlobalClass.RemTrmp(drive);
                                 }
                                 catch (Exception)
                                 {
 
                                     GlobalClass.CountAdz++;
-                                    ff = new Createpopup.Frmpopup(e.Drive.ToUpper(), mHdSg, "RQ-Bounce(ER:1.2)", 0, "");
+                                    errorPopup = new Createpopup.Frmpopup(e.Drive.ToUpper(), mediaName, "RQ-Bounce(ER:1.2)", 0, "");
                                      
-                                    ff.IsetBounds = true;
-                                    ff.ABoundTopNum = m_top_static;
+                                    errorPopup.IsetBounds = true;
+                                    errorPopup.ABoundTopNum = m_top_static;
                                    
-                                     ff.progressBar1.Visible = false;
-                                     ff.progressBar1.Text = drivesDetected_0;
-                                     ff.label2.Text = "Details :" ;
+                                     errorPopup.progressBar1.Visible = false;
+                                     errorPopup.progressBar1.Text = driveState;
+                                     errorPopup.label2.Text = "Details :" ;
                                      
-                                     ff.Visible = true;
+                                     errorPopup.Visible = true;
                                 }
 
 
@@ -494,14 +494,14 @@ namespace USTICK_GU
                  
                 // Each drive that passed AddTrmp gets a log entry, including drives whose popup
                 // failed. Skipped drive types are logged too.
-                amLog mNewMediaZZ = new amLog(GlobalClass.ApplLogLoc + "NMEDIA.log");
-                mNewMediaZZ.WriteLog(e.Drive, "New Media");
+                amLog mediaLog = new amLog(GlobalClass.ApplLogLoc + "NMEDIA.log");
+                mediaLog.WriteLog(e.Drive, "New Media");
                  
 
               
                 // Keeps this worker thread alive, polling every 100 ms, until the drive leaves the
                 // global list and BNewFrmthret is false. Only after that is memory trimmed.
-                while (GlobalClass.isInArray(mdrv0) || GlobalClass.BNewFrmthret == true)
+                while (GlobalClass.isInArray(drive) || GlobalClass.BNewFrmthret == true)
                 {
 
                     System.Threading.Thread.CurrentThread.Join(100);
@@ -566,15 +566,15 @@ namespace USTICK_GU
             mUSBSeting_Static._Static.updateGLOBALSettingsForRShield(true);
             {
 
-                mUSBSeting_Dyanam BSetng = new mUSBSeting_Dyanam();
+                mUSBSeting_Dyanam settings = new mUSBSeting_Dyanam();
                 // The settings file is read on a separate thread, which is awaited before its flags
                 // are used below.
                 Thread settingsThread = new Thread(new ThreadStart(() => {
-                    BSetng.ReadSetings();
+                    settings.ReadSetings();
                 }));
                 settingsThread.Start();
                 settingsThread.Join();
-                 if (BSetng.m_FirstRun == true)
+                 if (settings.m_FirstRun == true)
                     {
                         notifyIcon1.BalloonTipTitle = "USB Stick Guard 1.6"; 
 
@@ -599,7 +599,7 @@ namespace USTICK_GU
 
 
 
-                    if (BSetng.m_ScanStartup == true)
+                    if (settings.m_ScanStartup == true)
                     {
                         new Thread(new ThreadStart(() =>
                             {
@@ -613,8 +613,8 @@ namespace USTICK_GU
                         new Thread(new ThreadStart(() => {
                              
 
-                            CreateScanr myScanner_exe = new CreateScanr("");
-                             myScanner_exe.CreateUpdater();
+                            CreateScanr starter = new CreateScanr("");
+                             starter.CreateUpdater();
 
                          })).Start();
                         // The thread is kept in GlobalClass so that Exit can interrupt and abort
@@ -627,8 +627,8 @@ namespace USTICK_GU
                         GlobalClass.UpdaterThread.Start();
                                   
                         MemoryManagement.TearMemory();  
-                        heuristic a0 = new heuristic();
-                          a0.DoheuristicScan();
+                        heuristic scan = new heuristic();
+                          scan.DoheuristicScan();
                      Application.DoEvents() ;
  
         }
@@ -648,8 +648,8 @@ namespace USTICK_GU
                 timer1.Interval=50000;
          
             MemoryManagement.TearMemory();
-            heuristic a0 = new heuristic();
-            a0.DoheuristicScan();
+            heuristic scan = new heuristic();
+            scan.DoheuristicScan();
             button1.Text = (int.Parse(timer1.Tag.ToString())+1).ToString();
             timer1.Tag = button1.Text;
             MemoryManagement.TearMemory();
@@ -742,20 +742,20 @@ namespace USTICK_GU
         /// is resolved against the executable's directory. The launch runs on its own thread so the
         /// tray menu does not block, and any error is shown in a message box.
         /// </summary>
-        private static void ExecuteTray_Exec(string _zTarjet ,string _param ="" ,bool addnopath=false)
+        private static void ExecuteTray_Exec(string target ,string _param ="" ,bool addnopath=false)
         {
-            string mxtxxz = GlobalClass.GetCurrentExecutingDirectory();
+            string folder = GlobalClass.GetCurrentExecutingDirectory();
             new Thread(new ThreadStart(() =>
                    {
                        try { 
                            if (addnopath==true)
-                            new Exectuter(_zTarjet, _param);
+                            new Exectuter(target, _param);
                            else
-                            new Exectuter(mxtxxz  +  _zTarjet , _param);
+                            new Exectuter(folder  +  target , _param);
 
                        }
-                        catch (Exception lt) { 
-                       System.Windows.Forms.MessageBox.Show("Error on operation.\nReturned : " + lt.Message, "Execution Engine", MessageBoxButtons.OK, MessageBoxIcon.Exclamation); 
+                        catch (Exception ex) { 
+                       System.Windows.Forms.MessageBox.Show("Error on operation.\nReturned : " + ex.Message, "Execution Engine", MessageBoxButtons.OK, MessageBoxIcon.Exclamation); 
                    }
                        return;
                    })).Start();
