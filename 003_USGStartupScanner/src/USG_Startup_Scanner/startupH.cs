@@ -14,7 +14,7 @@ namespace USG_Startup_Scanner
 
     // signature for Event handler which handles Event for
     // each scanned startup entry (value, name)
-    public delegate void startupHEventHandler(string e,string e0);
+    public delegate void startupHEventHandler(string command,string name);
 
     /// <summary>
     /// Scans the current user's and the machine's Run keys and the heuristic lists. Every hit goes
@@ -101,14 +101,14 @@ namespace USG_Startup_Scanner
 
         public static string GetCurrentDBDirectory()
         {
-            string tmpEXELoc = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
             // Ensures exactly one separator before the fixed sub-path is appended.
-            tmpEXELoc += tmpEXELoc.EndsWith("\\") ? "" : "\\";
+            folder += folder.EndsWith("\\") ? "" : "\\";
 
-            tmpEXELoc += "USB-Stick-Guard\\" + "\\bin\\Database\\";
+            folder += "USB-Stick-Guard\\" + "\\bin\\Database\\";
 
-            return tmpEXELoc;
+            return folder;
         }
 
         /// <summary>
@@ -151,23 +151,23 @@ namespace USG_Startup_Scanner
             eheru = getHeru(path + "heru.py.pac.z");
             List<string> eheruZ = getHeru(path + "heru.rn.pac.z");
 
-            foreach (DriveInfo dri in DriveInfo.GetDrives())
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
             {
                 // Each drive has its own try, so a drive that is not ready is skipped without
                 // stopping the others.
                 try
                 {
-                    string mzdrv = dri.RootDirectory.ToString();
+                    string root = drive.RootDirectory.ToString();
                     // A root such as "C:\" becomes "c:\", so entries from the heru.rn list are
                     // joined to the root as relative paths.
-                    mzdrv = mzdrv.Replace(@"\??\", "").ToLower();
-                    ustick_t.DoMACQuadrinScan(mzdrv, false);
+                    root = root.Replace(@"\??\", "").ToLower();
+                    ustick_t.DoMACQuadrinScan(root, false);
 
                     foreach (string entry in eheruZ)
                     {
-                        if (File.Exists(mzdrv + entry))
+                        if (File.Exists(root + entry))
                         {
-                            ProcVir("Heuristic", mzdrv + entry);
+                            ProcVir("Heuristic", root + entry);
                         }
                     }
 
@@ -175,9 +175,9 @@ namespace USG_Startup_Scanner
                     // entry.
                     foreach (string entry in eheruZ)
                     {
-                        if (mzdrv.Contains(entry))
+                        if (root.Contains(entry))
                         {
-                            ProcVir("Heuristic", mzdrv);
+                            ProcVir("Heuristic", root);
                         }
                     }
                 }
@@ -218,7 +218,6 @@ namespace USG_Startup_Scanner
             bool isSystem;
             string finalSysDir, finalWinDir;
             /*
-             * Step A
              * Get System Directory and Windows Directory
              */
             StringBuilder sb = new StringBuilder(250);
@@ -263,8 +262,8 @@ namespace USG_Startup_Scanner
                     //Resolve filename if it is in Sustem Directory or Windows Directory
                     if (!File.Exists(VALUE02))
                     {
-                        // Strips arguments by trying ever shorter... actually longer prefixes. The
-                        // full value is tested first, then prefixes of 4, 5, ... characters.
+                        // Strips arguments by trying ever longer prefixes. The full value is
+                        // tested first, then prefixes of 4, 5, ... characters.
                         // Example: "C:\a\b.exe -min" stops at "C:\a\b.exe". A bare "b.exe -x" is
                         // tried against the system directory and then the Windows directory.
                         for (int i = 3; !File.Exists(VALUE02) & i < VALUE01.Length; i++, VALUE02 = VALUE01.Substring(0, i))
