@@ -4,22 +4,22 @@ using System.IO;
 public class amLog
 {
     FileStream fs;
-    string m_filenam ="";
+    string m_filename ="";
 
-    public amLog( string zFilename )
+    public amLog( string filename )
     {
-        m_filenam = zFilename;
+        m_filename = filename;
         try 
         {
             // Append creates a missing file and writes at its end.
-            fs = System.IO.File.Open(m_filenam, FileMode.Append,FileAccess.Write , FileShare.Write );
+            fs = System.IO.File.Open(m_filename, FileMode.Append,FileAccess.Write , FileShare.Write );
         }
         catch
         {
         }
     }
 
-    public void WriteLog ( string Strm, string ErrorCause )
+    public void WriteLog ( string details, string ErrorCause )
     {
 
         // Each entry closes the stream and a closed stream reports CanWrite false, so the file is
@@ -30,7 +30,7 @@ public class amLog
             try
             {
                 if (fs != null) fs.Close();
-                fs = System.IO.File.Open(m_filenam, FileMode.Append, FileAccess.Write, FileShare.Write);
+                fs = System.IO.File.Open(m_filename, FileMode.Append, FileAccess.Write, FileShare.Write);
             }
             catch
             {
@@ -47,7 +47,7 @@ public class amLog
             sw.WriteLine("[Log]");
             sw.WriteLine(ErrorCause);
             sw.WriteLine("[Details]");
-            sw.WriteLine(Strm);
+            sw.WriteLine(details);
             if (fs.CanWrite)
             {
                 // Closing after every entry ends each entry with the file closed.

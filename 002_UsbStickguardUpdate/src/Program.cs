@@ -9,11 +9,11 @@ namespace UsbStickguard_Update
         [STAThread]
         static void Main()
         {
-            using (InstancePreserve object_DefaultInstancePreserve = new InstancePreserve())
+            using (InstancePreserve mutexChecker = new InstancePreserve())
             {
                 // When the check returns true, Main exits before any form exists; the object is
                 // disposed before Application.Run.
-                if (object_DefaultInstancePreserve.Terminateif_globallInstance()) { return; }
+                if (mutexChecker.Terminateif_globallInstance()) { return; }
             }
             // Must run before any window is created.
             Application.EnableVisualStyles();

@@ -16,8 +16,8 @@ namespace UsbStickguard_Update
                 
 
                 RegistryKey localMachineRegistry = Registry.LocalMachine;
-                using (RegistryKey NetSoftwareKey = localMachineRegistry.CreateSubKey(possibleInstallInfo))
-                    NetSoftwareKey.SetValue(possibleInstallInfo_ky, value);
+                using (RegistryKey installKey = localMachineRegistry.CreateSubKey(possibleInstallInfo))
+                    installKey.SetValue(possibleInstallInfo_ky, value);
                 _installpath = value;
 
 
@@ -26,12 +26,12 @@ namespace UsbStickguard_Update
         public SetupAPP()
         {
             RegistryKey localMachineRegistry = Registry.LocalMachine;
-            using (RegistryKey NetSoftwareKey = localMachineRegistry.OpenSubKey(possibleInstallInfo, false))
+            using (RegistryKey installKey = localMachineRegistry.OpenSubKey(possibleInstallInfo, false))
             {
                 // A missing key (not installed) or value gives ""; "as string" gives null for a
                 // non-string value.
-                if (NetSoftwareKey != null)
-                    _installpath = NetSoftwareKey.GetValue(possibleInstallInfo_ky, "")as string;
+                if (installKey != null)
+                    _installpath = installKey.GetValue(possibleInstallInfo_ky, "")as string;
             }
 
 

@@ -129,9 +129,9 @@ namespace UsbStickguard_Update
             base.PerformLayout();
         }
 
-        private void _minimize(FormWindowState _Normal)
+        private void _minimize(FormWindowState state)
         {
-            base.WindowState = _Normal;
+            base.WindowState = state;
         }
 
         private void _Threadcall()
@@ -173,12 +173,12 @@ namespace UsbStickguard_Update
             UpdatePipe pipe = new UpdatePipe();
             if (pipe.isValidServer())
             {
-                int x = pipe.SendUpdateRequest();
-                if (x == 1)
+                int reply = pipe.SendUpdateRequest();
+                if (reply == 1)
                 {
                     return true;
                 }
-                if (x == -1)
+                if (reply == -1)
                 {
                     return false;
                 }
@@ -211,9 +211,9 @@ namespace UsbStickguard_Update
                 {
                     for (int i = 0; i < globalclass._utUpdater.getUpdaterInfo._updaterFiles.Length; i++)
                     {
-                        string path1 = Path.GetFullPath( globalclass._utUpdater.getUpdaterInfo._updaterFiles_absolPath[i]);
-                        path1 = path1.Substring(0, path1.LastIndexOf(Path.GetFileName(path1)));
-                        Directory.CreateDirectory(path1);
+                        string folder = Path.GetFullPath( globalclass._utUpdater.getUpdaterInfo._updaterFiles_absolPath[i]);
+                        folder = folder.Substring(0, folder.LastIndexOf(Path.GetFileName(folder)));
+                        Directory.CreateDirectory(folder);
                         this.fenroroList1.AddItem(globalclass._utUpdater.getUpdaterInfo._updaterFiles_absolServerPath[i],
                             globalclass._utUpdater.getUpdaterInfo._updaterFiles_absolPath[i]);
                     }
@@ -324,7 +324,7 @@ namespace UsbStickguard_Update
         {
         }
 
-        private delegate void _minimizecall(FormWindowState _x);
+        private delegate void _minimizecall(FormWindowState state);
 
         private delegate void Threadcall();
     }

@@ -138,11 +138,11 @@ namespace UsbStickguard_Update
                 client.Headers.Add(HttpRequestHeader.UserAgent, userAgent.getHeader());
                 string newversion = fixDownloadString(client.DownloadString(UsbStickguard_Update.globalclass.upDateNewVersionURL));
                 this.lblnewVer.Text = "Server Replay : " + newversion;
-                Version new1 = new Version();
+                Version installed = new Version();
                 UsbStickguard_Update.globalclass.Wait(5);
-                if (new1.isNewVersion(newversion))
+                if (installed.isNewVersion(newversion))
                 {
-                    this.lblnewVer.Text = ("available version : " + newversion) + "/" + new1.currentVersion;
+                    this.lblnewVer.Text = ("available version : " + newversion) + "/" + installed.currentVersion;
                     UsbStickguard_Update.globalclass.Wait(5);
                     this.DownloadVersionCONFIG();
                 }

@@ -140,13 +140,13 @@ namespace Pipe_Client
                 mpipeClient.Connect(1000); // max. wait time
                 // Message mode keeps each handshake string a separate read.
                 mpipeClient.ReadMode = PipeTransmissionMode.Message;
-                StreamString TestPipeHelper = new StreamString(mpipeClient);
+                StreamString handshake = new StreamString(mpipeClient);
 
-                TestPipeHelper.WriteString(ClientReconnect);
-                string serverToken = TestPipeHelper.ReadString();
+                handshake.WriteString(ClientReconnect);
+                string serverToken = handshake.ReadString();
                 // Answers the server token with its hash, then expects the server OK code.
-                TestPipeHelper.WriteString(TestPipeHelper.getpublickTokenHash(serverToken));
-                serverToken = TestPipeHelper.ReadString();
+                handshake.WriteString(handshake.getpublickTokenHash(serverToken));
+                serverToken = handshake.ReadString();
               
                 if (serverToken != ServerPipe_ok)
                 {

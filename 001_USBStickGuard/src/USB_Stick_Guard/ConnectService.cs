@@ -27,9 +27,9 @@ namespace USB_Stick_Guard
         /// </summary>
         public ConnectService()
         {
-            if (CreateSerVice() == false)
+            if (CreateService() == false)
             {
-                if (CreateSerVice() == false)
+                if (CreateService() == false)
                 {
                     MessageBox.Show(@"Error : Cannot Connect UsbStickGuard Service IPC", "UsbStickGuard",
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -48,14 +48,14 @@ namespace USB_Stick_Guard
                 try
                 {
                 // A process whose modules cannot be read is passed over, not the end of the search.
-                foreach (Process modpath in Process.GetProcesses().Where(s =>
+                foreach (Process process in Process.GetProcesses().Where(s =>
                 {
                     try { return (s.Modules[0].FileName.Replace(@"\??\", ""))
                     .ToLower().Equals(GlobalClass.ServicePath); }
                     catch { return false; }
                 }))
                 {
-                    modpath.Kill();
+                    process.Kill();
                 }
                 }
                 catch { }
@@ -76,7 +76,7 @@ namespace USB_Stick_Guard
         /// service is installed and running, falling back to launching the executable with
         /// "-iustk", and then opens a new pipe client.
         /// </summary>
-        public  bool CreateSerVice()
+        public  bool CreateService()
         {
             bool needstart = false;
 
@@ -139,7 +139,7 @@ namespace USB_Stick_Guard
         {
             try
             {
-                if (CreateSerVice() == true)
+                if (CreateService() == true)
                 {
                     if (NewPipe_Client != null)
                     {
@@ -160,7 +160,7 @@ namespace USB_Stick_Guard
         {
             try
             {
-                if (CreateSerVice() == true)
+                if (CreateService() == true)
                 {
                     if (NewPipe_Client != null)
                         return NewPipe_Client.ReadPipe();
@@ -179,11 +179,11 @@ namespace USB_Stick_Guard
         {
             try
             {
-                if (CreateSerVice() == true)
+                if (CreateService() == true)
                     if (NewPipe_Client != null)
                     {
-                        string retmsg = DeleteMsg + "|" + ServiceHole.Encrypt(filename, true);
-                        NewPipe_Client.WritePipe(retmsg);
+                        string message = DeleteMsg + "|" + ServiceHole.Encrypt(filename, true);
+                        NewPipe_Client.WritePipe(message);
                     }
                 // Success is judged by the file being gone right after the write, without waiting
                 // for the service's reply; callers sleep and check again.
@@ -197,11 +197,11 @@ namespace USB_Stick_Guard
         {
             try
             {
-                if (CreateSerVice() == true)
+                if (CreateService() == true)
                     if (NewPipe_Client != null)
                     {
-                        string retmsg = QuardMsg + "|" + ServiceHole.Encrypt(filename, true);
-                        NewPipe_Client.WritePipe(retmsg);
+                        string message = QuardMsg + "|" + ServiceHole.Encrypt(filename, true);
+                        NewPipe_Client.WritePipe(message);
                     }
 
                 // Only the service's explicit "ok" token counts as success; if the client was

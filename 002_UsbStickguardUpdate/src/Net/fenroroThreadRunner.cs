@@ -22,12 +22,12 @@ namespace UsbStickguard_Update.Net
             }
             set { _isThreadRunning = value; }
         }
-        public void CreateThread(ThreadStart _threa)
+        public void CreateThread(ThreadStart start)
         {
            
             // The previous thread reference is replaced without being stopped; StartThread must
             // follow.
-            _newWebClientThread = new Thread(_threa);
+            _newWebClientThread = new Thread(start);
             
             _newWebClientThread.Name = "fenroroThreadRunner";
             _isThreadRunning  = false;
