@@ -177,7 +177,7 @@ static internal class GlobalClass
     /// the drive when relative), leaving out the names in ExceptionList, and raises the window
     /// unless bSilent.
     /// </summary>
-    public static void ProcVirus(string drive, string file, string target, string fileThreat, string targetThreat, string Risk, string Status = "Not Blocked", Color? ANewcol = null, bool bSilent = false)
+    public static void ProcVirus(string drive, string file, string target, string fileThreat, string targetThreat, string Risk, string Status = "Not Blocked", Color? color = null, bool bSilent = false)
     {
         if (target != "" && !Path.IsPathRooted(target) && !(target.Length > 1 && target[1] == ':'))
         {
@@ -196,7 +196,7 @@ static internal class GlobalClass
                 NewFrmthret = new USB_Stick_Guard.frmthrts();
             }
             BNewFrmthret = true;
-            NewFrmthret.ADD(files[i], threats[i], Risk, Status, files[i], ANewcol ?? Color.Tomato);
+            NewFrmthret.ADD(files[i], threats[i], Risk, Status, files[i], color ?? Color.Tomato);
             if (!bSilent)
             {
                 NewFrmthret.Visible = true;
