@@ -133,6 +133,19 @@ public class ScannerTests : IDisposable
         wait.Start();
         window._AbortInstThread();
         Assert.True(wait.Join(5000));
+
+        // Clicks in a row: ending the wait dialog never waits for a dialog thread the interrupt has ended.
+        Thread clicks = new Thread(() =>
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                GlobalClass.ProcVirus(dir, Make("again" + i + ".exe"), "", "Autorun", "", "High", "Not Blocked", null, true);
+                Application.DoEvents();
+                typeof(USB_Stick_Guard.frmthrts).GetMethod("btnremv_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GlobalClass.NewFrmthret, new object[] { null, EventArgs.Empty });
+            }
+        }) { IsBackground = true };
+        clicks.Start();
+        Assert.True(clicks.Join(60000));
     }
 
     [Fact]

@@ -45,7 +45,7 @@ namespace USB_Stick_Guard
         #region
         /// <summary>
         /// ShowDialog blocks this worker thread until the wait dialog closes. The dialog belongs to
-        /// this thread, which is why _AbortInstThread goes through Invoke.
+        /// this thread, which is why _AbortInstThread goes through BeginInvoke.
         /// </summary>
         public void _CreateInstThread()
         {
@@ -62,6 +62,10 @@ namespace USB_Stick_Guard
                 _frmmsg = null;
                 _frmmsgShown.Set();
             }
+            finally
+            {
+                _frmmsgGone.Set();
+            }
         }
 
         /// <summary>
@@ -69,6 +73,8 @@ namespace USB_Stick_Guard
         /// never runs ahead of it. Its own thread, which may hold the interrupt, never waits for it.
         /// </summary>
         private readonly ManualResetEvent _frmmsgShown = new ManualResetEvent(false);
+        /// <summary>Set when the wait dialog's thread ends, so no close waits on a thread that is gone.</summary>
+        private readonly ManualResetEvent _frmmsgGone = new ManualResetEvent(false);
 
         public void _AbortInstThread()
         {
@@ -78,7 +84,8 @@ namespace USB_Stick_Guard
                 return;
             if (_frmmsg.InvokeRequired)
             {
-                _frmmsg.Invoke(new Doinvokes(_AbortInstThread));
+                // Waits for the close or for the dialog's thread to end, which the interrupt may bring first.
+                WaitHandle.WaitAny(new WaitHandle[] { _frmmsg.BeginInvoke(new Doinvokes(_AbortInstThread)).AsyncWaitHandle, _frmmsgGone });
                 return;
             }
             try
@@ -94,6 +101,7 @@ namespace USB_Stick_Guard
         public Thread CreateInstThread()
         {
             _frmmsgShown.Reset();
+            _frmmsgGone.Reset();
             return new Thread(
 
                 delegate()
