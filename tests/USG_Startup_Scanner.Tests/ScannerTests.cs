@@ -128,13 +128,23 @@ public class ScannerTests : IDisposable
         Assert.Contains("quarantine.exe", stored);
         Assert.EndsWith("quarantine.exe", new BinaryReader(File.OpenRead(stored)).ReadString());
 
+        // A row left unchecked stays on disk; the window still closes.
+        string kept = Make("kept.exe"), taken = Make("taken.exe");
+        GlobalClass.ProcVirus(dir, kept, "", "Autorun", "", "High", "Not Blocked", null, true);
+        GlobalClass.ProcVirus(dir, taken, "", "Autorun", "", "High", "Not Blocked", null, true);
+        window = GlobalClass.NewFrmthret;
+        window.lstvw1.Items[0].Checked = false;
+        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnquar_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Assert.True(File.Exists(kept) && !File.Exists(taken));
+        Assert.False(GlobalClass.BNewFrmthret);
+
         // Work done before the wait dialog is up still closes it.
         Thread wait = window.CreateInstThread();
         wait.Start();
         window._AbortInstThread();
         Assert.True(wait.Join(5000));
 
-        // Clicks in a row: ending the wait dialog never waits for a dialog thread the interrupt has ended.
+        // Clicks in a row: each one closes its wait dialog and returns.
         Thread clicks = new Thread(() =>
         {
             for (int i = 0; i < 50; i++)

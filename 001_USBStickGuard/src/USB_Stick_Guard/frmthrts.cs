@@ -44,48 +44,29 @@ namespace USB_Stick_Guard
         } 
         #region
         /// <summary>
-        /// ShowDialog blocks this worker thread until the wait dialog closes. The dialog belongs to
-        /// this thread, which is why _AbortInstThread goes through BeginInvoke.
+        /// Application.Run blocks this worker thread until the wait dialog closes. The dialog belongs to
+        /// this thread, which is why _AbortInstThread goes through Invoke.
         /// </summary>
         public void _CreateInstThread()
         {
-            try
-            {
-                _frmmsg = new frmmsg();
-                _frmmsg._create_wait();
-                _frmmsg.Shown += delegate { _frmmsgShown.Set(); };
-                _frmmsg.ShowDialog();
-            }
-            catch (ThreadInterruptedException)
-            {
-                // The click handler's interrupt only ends the wait; the dialog goes with this thread.
-                _frmmsg = null;
-                _frmmsgShown.Set();
-            }
-            finally
-            {
-                _frmmsgGone.Set();
-            }
+            _frmmsg = new frmmsg();
+            _frmmsg._create_wait();
+            _frmmsg.Shown += delegate { _frmmsgShown.Set(); };
+            Application.Run(_frmmsg);
         }
 
         /// <summary>
-        /// Set once the wait dialog is up, or its thread is interrupted before, so _AbortInstThread
-        /// never runs ahead of it. Its own thread, which may hold the interrupt, never waits for it.
+        /// Set once the wait dialog is up, so _AbortInstThread never runs ahead of it.
         /// </summary>
         private readonly ManualResetEvent _frmmsgShown = new ManualResetEvent(false);
-        /// <summary>Set when the wait dialog's thread ends, so no close waits on a thread that is gone.</summary>
-        private readonly ManualResetEvent _frmmsgGone = new ManualResetEvent(false);
 
         public void _AbortInstThread()
         {
             if (_frmmsg == null || !_frmmsg.IsHandleCreated)
                 _frmmsgShown.WaitOne();
-            if (_frmmsg == null)
-                return;
             if (_frmmsg.InvokeRequired)
             {
-                // Waits for the close or for the dialog's thread to end, which the interrupt may bring first.
-                WaitHandle.WaitAny(new WaitHandle[] { _frmmsg.BeginInvoke(new Doinvokes(_AbortInstThread)).AsyncWaitHandle, _frmmsgGone });
+                _frmmsg.Invoke(new Doinvokes(_AbortInstThread));
                 return;
             }
             try
@@ -101,7 +82,6 @@ namespace USB_Stick_Guard
         public Thread CreateInstThread()
         {
             _frmmsgShown.Reset();
-            _frmmsgGone.Reset();
             return new Thread(
 
                 delegate()
@@ -369,7 +349,6 @@ namespace USB_Stick_Guard
                     Close();
                     if (thrd.IsAlive)
                     {
-                        thrd.Interrupt();
                         _AbortInstThread();
                     }
                     return;
@@ -385,7 +364,6 @@ namespace USB_Stick_Guard
             doclose = 1;
             if (thrd.IsAlive)
             {
-                thrd.Interrupt();
                 _AbortInstThread();
             }
         }
@@ -429,7 +407,6 @@ namespace USB_Stick_Guard
                     Close();
                     if (thrd.IsAlive)
                     {
-                        thrd.Interrupt();
                         _AbortInstThread();
                     }
                     return;
@@ -443,7 +420,6 @@ namespace USB_Stick_Guard
             doclose = 1;
             if (thrd.IsAlive)
             {
-                thrd.Interrupt();
                 _AbortInstThread();
             }
 
