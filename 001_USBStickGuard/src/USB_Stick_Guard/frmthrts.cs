@@ -56,14 +56,14 @@ namespace USB_Stick_Guard
         }
 
         /// <summary>
-        /// Set once the wait dialog is up, so _AbortInstThread never runs ahead of it.
+        /// Set once the wait dialog is up; _AbortInstThread always waits for it, since showing the
+        /// dialog runs queued calls, and a close run there would let Shown set it for the next dialog.
         /// </summary>
         private readonly ManualResetEvent _frmmsgShown = new ManualResetEvent(false);
 
         public void _AbortInstThread()
         {
-            if (_frmmsg == null || !_frmmsg.IsHandleCreated)
-                _frmmsgShown.WaitOne();
+            _frmmsgShown.WaitOne();
             if (_frmmsg.InvokeRequired)
             {
                 _frmmsg.Invoke(new Doinvokes(_AbortInstThread));
