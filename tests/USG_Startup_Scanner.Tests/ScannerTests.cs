@@ -39,6 +39,11 @@ public class ScannerTests : IDisposable
         return file;
     }
 
+    static void Click(USB_Stick_Guard.frmthrts window, string handler)
+    {
+        typeof(USB_Stick_Guard.frmthrts).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+    }
+
     static byte[] Encrypt(string text, string password)
     {
         byte[] salt = new byte[16], iv = new byte[16];
@@ -113,7 +118,7 @@ public class ScannerTests : IDisposable
         string removed = Make("remove.exe");
         GlobalClass.ProcVirus(dir, removed, "", "Autorun", "", "High", "Not Blocked", null, true);
         USB_Stick_Guard.frmthrts window = GlobalClass.NewFrmthret;
-        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnremv_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Click(window, "btnremv_Click");
         Assert.False(File.Exists(removed));
         Assert.Empty(Threats.Rows());
         Assert.False(GlobalClass.BNewFrmthret);
@@ -122,7 +127,7 @@ public class ScannerTests : IDisposable
         string[] before = Directory.GetFiles(GlobalClass.ApplQuardLoctn);
         GlobalClass.ProcVirus(dir, quarantined, "", "Autorun", "", "High", "Not Blocked", null, true);
         window = GlobalClass.NewFrmthret;
-        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnquar_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Click(window, "btnquar_Click");
         Assert.False(File.Exists(quarantined));
         string stored = Directory.GetFiles(GlobalClass.ApplQuardLoctn).Except(before).Single();
         Assert.Contains("quarantine.exe", stored);
@@ -134,7 +139,7 @@ public class ScannerTests : IDisposable
         GlobalClass.ProcVirus(dir, taken, "", "Autorun", "", "High", "Not Blocked", null, true);
         window = GlobalClass.NewFrmthret;
         window.lstvw1.Items[0].Checked = false;
-        typeof(USB_Stick_Guard.frmthrts).GetMethod("btnquar_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { null, EventArgs.Empty });
+        Click(window, "btnquar_Click");
         Assert.True(File.Exists(kept) && !File.Exists(taken));
         Assert.False(GlobalClass.BNewFrmthret);
 
@@ -151,7 +156,7 @@ public class ScannerTests : IDisposable
             {
                 GlobalClass.ProcVirus(dir, Make("again" + i + ".exe"), "", "Autorun", "", "High", "Not Blocked", null, true);
                 Application.DoEvents();
-                typeof(USB_Stick_Guard.frmthrts).GetMethod("btnremv_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GlobalClass.NewFrmthret, new object[] { null, EventArgs.Empty });
+                Click(GlobalClass.NewFrmthret, "btnremv_Click");
             }
         }) { IsBackground = true };
         clicks.Start();
